@@ -368,6 +368,8 @@ namespace Xamarin.Launcher {
 					if (exceptions.Count > 0)
 						throw new AggregateException (exceptions);
 				}
+			} catch (AggregateException) {
+				throw;
 			} catch (LauncherException) {
 				throw;
 			} catch (Exception e) {

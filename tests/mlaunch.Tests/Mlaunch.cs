@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Xamarin.Launcher.Tests {
+	// Runs the built mlaunch as a process, as its users do, with a temporary HOME and the
+	// stand-in Xcode (stubs/bin on PATH, so xcode-select finds stubs/Xcode.app).
+	public class Mlaunch : IDisposable {
+		public static readonly string Root = FindRoot ();
+
+		public Mlaunch ()
+		{
+			Home = Path.Combine (Path.GetTempPath (), "mlaunch-tests-" + Guid.NewGuid ().ToString ("N"));
+			Directory.CreateDirectory (Home);
+		}
+
+		public string Home { get; }
+
+		static string FindRoot ()
+		{
+			var dir = AppContext.BaseDirectory;
+			while (!File.Exists (Path.Combine (dir, "mlaunch.csproj")))
+				dir = Path.GetDirectoryName (dir);
+			return dir;
+		}
+
+		public string Path2 (params string [] parts) => Path.Combine (new [] { Home }.Concat (parts).ToArray ());
+
+		public Process Start (string stdin, params string [] args)
+		{
+			var info = new ProcessStartInfo ("dotnet") {
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				RedirectStandardInput = stdin != null,
+				WorkingDirectory = Home,
+			};
+			info.ArgumentList.Add (Path.Combine (AppContext.BaseDirectory, "mlaunch.dll"));
+			foreach (var arg in args)
+				info.ArgumentList.Add (arg);
+			info.Environment ["HOME"] = Home;
+			info.Environment ["PATH"] = Path.Combine (Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable ("PATH");
+			return Process.Start (info);
+		}
+
+		public (int ExitCode, string Output, string Error) Run (params string [] args)
+		{
+			return RunWithInput (null, args);
+		}
+
+		public (int ExitCode, string Output, string Error) RunWithInput (string stdin, params string [] args)
+		{
+			using (var p = Start (stdin, args)) {
+				var stdout = p.StandardOutput.ReadToEndAsync ();
+				var stderr = p.StandardError.ReadToEndAsync ();
+				if (stdin != null) {
+					p.StandardInput.Write (stdin);
+					p.StandardInput.Close ();
+				}
+				if (!p.WaitForExit (60000)) {
+					p.Kill (true);
+					throw new TimeoutException ("mlaunch " + string.Join (" ", args) + " did not exit:\n" + stdout.Result + stderr.Result);
+				}
+				return (p.ExitCode, stdout.Result, stderr.Result);
+			}
+		}
+
+		public void Dispose ()
+		{
+			try {
+				Directory.Delete (Home, true);
+			} catch {
+			}
+		}
+	}
+}
