@@ -157,23 +157,26 @@ namespace CoreSimulator {
 				return -1;
 			}
 			var arguments = options ["arguments"] as NSArray;
+			// output that goes nowhere else goes to the simulator's log
+			Directory.CreateDirectory (LogPath);
+			var log = Path.Combine (LogPath, "system.log");
 			return Launch (Path.Combine (app, Profiles.Read (Path.Combine (app, "Info.plist")) ["CFBundleExecutable"].ToString ()),
 				arguments == null ? Array.Empty<string> () : NSArray.ArrayFromHandle<NSString> (arguments.Handle).Select (v => v.ToString ()).ToArray (),
 				options ["environment"] as NSDictionary,
-				options ["stdout"]?.ToString (), options ["stderr"]?.ToString (),
+				options ["stdout"]?.ToString () ?? log, options ["stderr"]?.ToString () ?? log,
 				(options ["wait_for_debugger"] as NSNumber)?.BoolValue == true);
 		}
 
-		// Runs an executable as a process of this machine; its stdin is /dev/null, its output goes
-		// to the given files (else to ours), and it stops itself first when it waits for a debugger.
+		// Runs an executable as a process of this machine; its stdin is /dev/null, its output is
+		// appended to the given files, and it stops itself first when it waits for a debugger.
 		public static int Launch (string executable, string [] arguments, NSDictionary environment, string stdout, string stderr, bool waitForDebugger)
 		{
 			var info = new ProcessStartInfo ("/bin/sh") { UseShellExecute = false };
 			info.ArgumentList.Add ("-c");
-			info.ArgumentList.Add ("exec </dev/null; [ -n \"$1\" ] && exec >\"$1\"; [ -n \"$2\" ] && exec 2>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
+			info.ArgumentList.Add ("exec </dev/null >>\"$1\" 2>>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
 			info.ArgumentList.Add ("launch");
-			info.ArgumentList.Add (stdout ?? string.Empty);
-			info.ArgumentList.Add (stderr ?? string.Empty);
+			info.ArgumentList.Add (stdout);
+			info.ArgumentList.Add (stderr);
 			info.ArgumentList.Add (waitForDebugger ? "1" : "0");
 			info.ArgumentList.Add (executable);
 			foreach (var arg in arguments)

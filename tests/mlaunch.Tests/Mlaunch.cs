@@ -59,12 +59,36 @@ namespace Xamarin.Launcher.Tests {
 					p.StandardInput.Write (stdin);
 					p.StandardInput.Close ();
 				}
-				if (!p.WaitForExit (60000)) {
+				if (!p.WaitForExit (60000) || !System.Threading.Tasks.Task.WaitAll (new [] { stdout, stderr }, 10000)) {
 					p.Kill (true);
 					throw new TimeoutException ("mlaunch " + string.Join (" ", args) + " did not exit:\n" + stdout.Result + stderr.Result);
 				}
 				return (p.ExitCode, stdout.Result, stderr.Result);
 			}
+		}
+
+		// An app bundle whose executable is a shell script; extra is more Info.plist content.
+		public string MakeApp (string path, string bundleId, string script, string extra = "")
+		{
+			path = Path.Combine (Home, path);
+			Directory.CreateDirectory (path);
+			var executable = Path.GetFileNameWithoutExtension (path);
+			File.WriteAllText (Path.Combine (path, "Info.plist"), $"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\">\n<dict>\n<key>CFBundleIdentifier</key><string>{bundleId}</string>\n<key>CFBundleExecutable</key><string>{executable}</string>\n{extra}</dict>\n</plist>\n");
+			File.WriteAllText (Path.Combine (path, executable), "#!/bin/sh\n" + script + "\n");
+			File.SetUnixFileMode (Path.Combine (path, executable), (UnixFileMode) 0x1ed);
+			return path;
+		}
+
+		// Waits until the file exists and contains the text.
+		public static string WaitForText (string path, string text, int seconds = 30)
+		{
+			for (int i = 0; i < seconds * 10; i++) {
+				var content = File.Exists (path) ? File.ReadAllText (path) : string.Empty;
+				if (content.Contains (text))
+					return content;
+				System.Threading.Thread.Sleep (100);
+			}
+			throw new TimeoutException ($"'{text}' did not show up in {path}");
 		}
 
 		public void Dispose ()

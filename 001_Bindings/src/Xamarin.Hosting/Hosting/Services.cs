@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -59,7 +60,7 @@ namespace Xamarin.Hosting {
 				var device = config.Device;
 				var bundle = config.AppBundle.ContainerBundle;
 				Log (0, "Installing '{0}' on '{1}'", bundle.BundleIdentifier, device.Name);
-				if (!device.InstallApplication (NSUrl.FromString (new Uri (bundle.BundlePath).AbsoluteUri), new NSDictionary (), out var error))
+				if (!device.InstallApplication (NSUrl.FromString (new Uri (Path.GetFullPath (bundle.BundlePath)).AbsoluteUri), new NSDictionary (), out var error))
 					throw new HostingException (21, MLResources.HE0021, bundle.BundlePath, device.Name, Runtime.GetNSObject (error));
 			});
 		}
