@@ -2,7 +2,8 @@
 // Booting changes the state in its device.plist; installing copies the .app into its data
 // folder (data/Containers/Bundle/Application/<bundle id>/); launching runs the installed app's
 // executable as a process of this machine, with the launch's arguments, environment and
-// stdout/stderr files, stopped before it starts when it is to wait for a debugger.
+// stdout/stderr files (else its log), stopped before it starts when it is to wait for a
+// debugger. Its instruments server (lookup:error:) is the one in DTXConnectionServices.cs.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -14,7 +15,7 @@ using ObjCRuntime;
 
 namespace CoreSimulator {
 	[Register ("SimDevice")]
-	class SimDevice : NSObject {
+	class SimDevice : NSObject, DTXConnectionServices.IInstrumentsHost {
 		readonly SimDeviceSet set;
 		readonly string path;
 		readonly NSDictionary plist;
@@ -86,7 +87,7 @@ namespace CoreSimulator {
 		NSObject MemoryWarningFilePath => new NSString (Path.Combine (DataPath, "memory_warning"));
 
 		[Export ("pairedDevice")]
-		SimDevice PairedDevice {
+		public SimDevice PairedDevice {
 			get {
 				foreach (var pair in set.DevicePairs) {
 					if (pair.Companion?.DevicePath == path)
@@ -99,7 +100,27 @@ namespace CoreSimulator {
 		}
 
 		[Export ("supportsFeature:")]
-		bool SupportsFeature (string feature) => false;
+		bool SupportsFeature (string feature) => feature == "com.apple.instruments.remoteserver";
+
+		// The port of the simulator's instruments server (com.apple.instruments.deviceservice.lockdown).
+		[Export ("lookup:error:")]
+		uint Lookup (string service, out IntPtr error)
+		{
+			error = IntPtr.Zero;
+			if (service == "com.apple.instruments.deviceservice.lockdown")
+				return DTXConnectionServices.Ports.Add (this);
+			error = Profiles.Error ($"The service '{service}' is not available on {Name}").Handle;
+			return 0;
+		}
+
+		string DTXConnectionServices.IInstrumentsHost.Name => Name;
+		DTXConnectionServices.IInstrumentsHost DTXConnectionServices.IInstrumentsHost.PairedWatch => PairedDevice;
+		string DTXConnectionServices.IInstrumentsHost.DefaultOutput {
+			get {
+				Directory.CreateDirectory (LogPath);
+				return Path.Combine (LogPath, "system.log");
+			}
+		}
 
 		[Export ("bootWithOptions:error:")]
 		bool Boot (NSDictionary options, out IntPtr error)
@@ -141,6 +162,8 @@ namespace CoreSimulator {
 				CopyDirectory (dir, Path.Combine (target, Path.GetFileName (dir)));
 		}
 
+		string DTXConnectionServices.IInstrumentsHost.FindApplication (string bundleId) => FindApplication (bundleId);
+
 		public string FindApplication (string bundleId)
 		{
 			var container = Path.Combine (ApplicationsPath, bundleId);
@@ -156,39 +179,70 @@ namespace CoreSimulator {
 				error = Profiles.Error ($"The application '{bundleId}' is not installed on {Name}").Handle;
 				return -1;
 			}
-			var arguments = options ["arguments"] as NSArray;
 			// output that goes nowhere else goes to the simulator's log
-			Directory.CreateDirectory (LogPath);
-			var log = Path.Combine (LogPath, "system.log");
-			return Launch (Path.Combine (app, Profiles.Read (Path.Combine (app, "Info.plist")) ["CFBundleExecutable"].ToString ()),
-				arguments == null ? Array.Empty<string> () : NSArray.ArrayFromHandle<NSString> (arguments.Handle).Select (v => v.ToString ()).ToArray (),
-				options ["environment"] as NSDictionary,
-				options ["stdout"]?.ToString () ?? log, options ["stderr"]?.ToString () ?? log,
-				(options ["wait_for_debugger"] as NSNumber)?.BoolValue == true);
-		}
-
-		// Runs an executable as a process of this machine; its stdin is /dev/null, its output is
-		// appended to the given files, and it stops itself first when it waits for a debugger.
-		public static int Launch (string executable, string [] arguments, NSDictionary environment, string stdout, string stderr, bool waitForDebugger)
-		{
-			var info = new ProcessStartInfo ("/bin/sh") { UseShellExecute = false };
-			info.ArgumentList.Add ("-c");
-			info.ArgumentList.Add ("exec </dev/null >>\"$1\" 2>>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
-			info.ArgumentList.Add ("launch");
-			info.ArgumentList.Add (stdout);
-			info.ArgumentList.Add (stderr);
-			info.ArgumentList.Add (waitForDebugger ? "1" : "0");
-			info.ArgumentList.Add (executable);
-			foreach (var arg in arguments)
-				info.ArgumentList.Add (arg);
-			if (environment != null) {
-				foreach (var key in environment.Keys)
-					info.Environment [key.ToString ()] = environment [key].ToString ();
-			}
-			return Process.Start (info).Id;
+			return AppProcess.Start (AppProcess.Executable (app), options, ((DTXConnectionServices.IInstrumentsHost) this).DefaultOutput).Id;
 		}
 
 		public override string ToString () => $"{Name} ({UDID.AsString ()}) ({StateString})";
+	}
+
+	// Processes of this machine that run the apps of simulators and devices.
+	static class AppProcess {
+		[DllImport ("libc")]
+		public static extern int kill (int pid, int signal);
+
+		public static string Executable (string app)
+		{
+			return Path.Combine (app, Profiles.Read (Path.Combine (app, "Info.plist")) ["CFBundleExecutable"].ToString ());
+		}
+
+		// Runs an executable with the arguments, environment, stdout and stderr of the launch
+		// options (output without a file goes to defaultOutput, or to pipes when that is null);
+		// its stdin is /dev/null, and it stops itself first when it is to wait for a debugger.
+		public static Process Start (string executable, NSDictionary options, string defaultOutput)
+		{
+			var stdout = options ["stdout"]?.ToString () ?? defaultOutput;
+			var stderr = options ["stderr"]?.ToString () ?? defaultOutput;
+			var info = new ProcessStartInfo ("/bin/sh") {
+				UseShellExecute = false,
+				RedirectStandardOutput = stdout == null,
+				RedirectStandardError = stderr == null,
+			};
+			info.ArgumentList.Add ("-c");
+			info.ArgumentList.Add ("exec </dev/null; [ -n \"$1\" ] && exec >>\"$1\"; [ -n \"$2\" ] && exec 2>>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
+			info.ArgumentList.Add ("launch");
+			info.ArgumentList.Add (stdout ?? string.Empty);
+			info.ArgumentList.Add (stderr ?? string.Empty);
+			info.ArgumentList.Add ((options ["wait_for_debugger"] as NSNumber)?.BoolValue == true ? "1" : "0");
+			info.ArgumentList.Add (executable);
+			if (options ["arguments"] is NSArray arguments) {
+				foreach (var arg in NSArray.ArrayFromHandle<NSObject> (arguments.Handle))
+					info.ArgumentList.Add (arg.ToString ());
+			}
+			if (options ["environment"] is NSDictionary environment) {
+				foreach (var key in environment.Keys)
+					info.Environment [key.ToString ()] = environment [key].ToString ();
+			}
+			return Process.Start (info);
+		}
+
+		// The processes whose command line runs the executable.
+		public static int [] Find (string executable)
+		{
+			return Directory.GetDirectories ("/proc")
+				.Select (v => int.TryParse (Path.GetFileName (v), out var pid) ? pid : 0)
+				.Where (pid => pid > 0 && ReadCommandLine (pid).Contains (executable))
+				.ToArray ();
+		}
+
+		static string [] ReadCommandLine (int pid)
+		{
+			try {
+				return File.ReadAllText ($"/proc/{pid}/cmdline").Split ('\0');
+			} catch (IOException) {
+				return Array.Empty<string> ();
+			}
+		}
 	}
 
 	// Stand-in for DTiPhoneSimulatorSession (Xcode's DVTiPhoneSimulatorRemoteClient): a background
@@ -197,13 +251,10 @@ namespace CoreSimulator {
 	class DTiPhoneSimulatorSession : NSObject {
 		const int SIGUSR1 = 10;
 
-		[DllImport ("libc")]
-		static extern int kill (int pid, int signal);
-
 		[Export ("doFetchEventForPID:")]
 		void DoFetchEventForPid (int pid)
 		{
-			kill (pid, SIGUSR1);
+			AppProcess.kill (pid, SIGUSR1);
 		}
 	}
 }

@@ -301,6 +301,9 @@ namespace ObjCRuntime {
 				throw new ObjCException ($"{what} {sel}]: unrecognized selector sent to {(target == null ? "class" : "instance")} 0x{receiver:x}");
 			}
 			var parameters = method.GetParameters ();
+			// a variadic export that takes object [] gets the arguments as they were sent
+			if (parameters.Length == 1 && parameters [0].ParameterType == typeof (object []) && method.GetCustomAttribute<ExportAttribute> ()?.IsVariadic == true)
+				args = new object [] { args };
 			var margs = new object [parameters.Length];
 			for (int i = 0; i < margs.Length; i++)
 				margs [i] = ToManaged (args [i], parameters [i].ParameterType);
@@ -320,7 +323,7 @@ namespace ObjCRuntime {
 
 		static object ToManaged (object value, Type type)
 		{
-			if (type.IsByRef)
+			if (type.IsByRef || type == typeof (object []))
 				return value;
 			if (type == typeof (string))
 				return NSString.FromHandle ((IntPtr) value);

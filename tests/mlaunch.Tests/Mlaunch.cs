@@ -79,6 +79,22 @@ namespace Xamarin.Launcher.Tests {
 			return path;
 		}
 
+		public static string PList (string content) => "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<plist version=\"1.0\">\n<dict>\n" + content + "</dict>\n</plist>\n";
+
+		// A simulator in the default device set, as the README says to make one by hand.
+		public string MakeSimulator (string udid, string name, string runtime, string deviceType)
+		{
+			var path = Path2 ("Library", "Developer", "CoreSimulator", "Devices", udid);
+			Directory.CreateDirectory (Path.Combine (path, "data"));
+			File.WriteAllText (Path.Combine (path, "device.plist"), PList ($"<key>UDID</key><string>{udid}</string><key>name</key><string>{name}</string><key>deviceType</key><string>com.apple.CoreSimulator.SimDeviceType.{deviceType}</string><key>runtime</key><string>com.apple.CoreSimulator.SimRuntime.{runtime}</string><key>state</key><integer>1</integer>"));
+			return udid;
+		}
+
+		public void PairSimulators (string pair, string companion, string gizmo)
+		{
+			File.WriteAllText (Path2 ("Library", "Developer", "CoreSimulator", "Devices", "device_set.plist"), PList ($"<key>DevicePairs</key><dict><key>{pair}</key><dict><key>companion</key><string>{companion}</string><key>gizmo</key><string>{gizmo}</string></dict></dict>"));
+		}
+
 		// Waits until the file exists and contains the text.
 		public static string WaitForText (string path, string text, int seconds = 30)
 		{

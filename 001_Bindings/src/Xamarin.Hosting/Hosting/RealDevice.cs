@@ -94,14 +94,6 @@ namespace Xamarin.Hosting {
 		public static void LogToConsole (string device_name) => throw new NotImplementedException ();
 	}
 
-	public static partial class Services {
-		public static Task KillWatchAppAsync (IDevice device, AppBundle bundle) => throw new NotImplementedException ();
-		public static Task LaunchWatchApplicationOnDeviceAsync (DeviceLaunchConfig config) => throw new NotImplementedException ();
-		public static Task ObserveExtensionAsync (LaunchConfig config) => throw new NotImplementedException ();
-		public static Task LaunchTodayViewForExtensionsAsync (LaunchConfig config, IDevice device, string bundleId) => throw new NotImplementedException ();
-		static Task LaunchWatchApplicationAsync (SimDevice device, SimDevice watch, SimulatorLaunchConfig config) => throw new NotImplementedException ();
-	}
-
 	public static class MobileDevice {
 		public static double MobileDeviceVersionNumber => throw new NotImplementedException ();
 		public static int AMDServiceConnectionGetSocket (IntPtr svc) => throw new NotImplementedException ();
