@@ -197,23 +197,18 @@ namespace CoreSimulator {
 		}
 
 		// Runs an executable with the arguments, environment, stdout and stderr of the launch
-		// options (output without a file goes to defaultOutput, or to pipes when that is null);
-		// its stdin is /dev/null, and it stops itself first when it is to wait for a debugger.
+		// options (output without a file is appended to defaultOutput); its stdin is /dev/null,
+		// and it stops itself first when it is to wait for a debugger.
 		public static Process Start (string executable, NSDictionary options, string defaultOutput)
 		{
-			var stdout = options ["stdout"]?.ToString () ?? defaultOutput;
-			var stderr = options ["stderr"]?.ToString () ?? defaultOutput;
-			var info = new ProcessStartInfo ("/bin/sh") {
-				UseShellExecute = false,
-				RedirectStandardOutput = stdout == null,
-				RedirectStandardError = stderr == null,
-			};
+			var info = new ProcessStartInfo ("/bin/sh") { UseShellExecute = false };
 			info.ArgumentList.Add ("-c");
-			info.ArgumentList.Add ("exec </dev/null; [ -n \"$1\" ] && exec >>\"$1\"; [ -n \"$2\" ] && exec 2>>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
+			info.ArgumentList.Add ("exec </dev/null >>\"$1\" 2>>\"$2\"; [ \"$3\" = 1 ] && kill -STOP $$; shift 3; exec \"$@\"");
 			info.ArgumentList.Add ("launch");
-			info.ArgumentList.Add (stdout ?? string.Empty);
-			info.ArgumentList.Add (stderr ?? string.Empty);
-			info.ArgumentList.Add ((options ["wait_for_debugger"] as NSNumber)?.BoolValue == true ? "1" : "0");
+			info.ArgumentList.Add (options ["stdout"]?.ToString () ?? defaultOutput);
+			info.ArgumentList.Add (options ["stderr"]?.ToString () ?? defaultOutput);
+			var suspended = (options ["wait_for_debugger"] ?? options ["StartSuspendedKey"]) as NSNumber;
+			info.ArgumentList.Add (suspended?.BoolValue == true ? "1" : "0");
 			info.ArgumentList.Add (executable);
 			if (options ["arguments"] is NSArray arguments) {
 				foreach (var arg in NSArray.ArrayFromHandle<NSObject> (arguments.Handle))

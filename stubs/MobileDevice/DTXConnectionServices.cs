@@ -6,7 +6,9 @@
 //   launchTodayViewForExtensionsOfApplication: (runs the observed extensions of the app)
 //  com.apple.instruments.server.services.watchprocesscontrol (runs on the paired watch):
 //   launchWatchAppWithBundleIdentifier:options: -> pid, killWatchAppWithBundleIdentifier:
-// The apps run as processes of this machine (AppProcess). The channel's message handler gets
+// The apps run as processes of this machine (AppProcess); their output goes to the target's
+// default output (a simulator's log), or, on a device, to a file of the launch whose new lines
+// are sent to the channel's message handler. The channel's message handler gets
 // outputReceived:fromProcess:atTime: (output, pid, time), processLaunched: (pid) for an observed
 // extension, and processExited: (pid); a notice's object is its selector, its orderedValues its
 // arguments.
@@ -161,7 +163,12 @@ namespace DTXConnectionServices {
 		{
 			switch (service + " " + selector) {
 			case "com.apple.instruments.server.services.processcontrol launchSuspendedProcessWithDevicePath:bundleIdentifier:environment:arguments:options:":
-				return Launch (host, args [1].ToString (), Options ((NSDictionary) args [4], args [2], args [3]));
+				var launch_options = (NSDictionary) args [4];
+				if ((launch_options ["KillExisting"] as NSNumber)?.BoolValue == true) {
+					foreach (var running in AppProcess.Find (AppProcess.Executable (FindApplication (host, args [1].ToString ()))))
+						AppProcess.kill (running, 9);
+				}
+				return Launch (host, args [1].ToString (), Options (launch_options, args [2], args [3]));
 			case "com.apple.instruments.server.services.processcontrol killPid:":
 				AppProcess.kill (((NSNumber) args [0]).Int32Value, 9);
 				return null;
@@ -225,19 +232,22 @@ namespace DTXConnectionServices {
 			return new NSNumber (Start (target, FindApplication (target, bundleId), options).Id);
 		}
 
-		// Runs the app; its output without a file and its exit are sent to the message handler.
+		// Runs the app; its output that goes to no file, and its exit, are sent to the message handler.
 		Process Start (IInstrumentsHost target, string app, NSDictionary options)
 		{
-			var process = AppProcess.Start (AppProcess.Executable (app), options, target.DefaultOutput);
+			var output = target.DefaultOutput ?? Path.GetTempFileName ();
+			var process = AppProcess.Start (AppProcess.Executable (app), options, output);
 			var pid = new NSNumber (process.Id);
-			var readers = new List<Task> ();
-			foreach (var stream in new [] { process.StartInfo.RedirectStandardOutput ? process.StandardOutput : null, process.StartInfo.RedirectStandardError ? process.StandardError : null }) {
-				if (stream != null)
-					readers.Add (Task.Run (() => { string line; while ((line = stream.ReadLine ()) != null) Notify ("outputReceived:fromProcess:atTime:", new NSString (line + "\n"), pid, new NSNumber (DateTime.UtcNow.Ticks)); }));
-			}
 			Task.Run (() => {
-				process.WaitForExit ();
-				Task.WaitAll (readers.ToArray ());
+				using (var reader = target.DefaultOutput == null ? new StreamReader (new FileStream (output, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) : null) {
+					string text;
+					while (!process.WaitForExit (50) || (reader != null && !reader.EndOfStream)) {
+						if (reader != null && (text = reader.ReadToEnd ()).Length > 0)
+							Notify ("outputReceived:fromProcess:atTime:", new NSString (text), pid, new NSNumber (DateTime.UtcNow.Ticks));
+					}
+				}
+				if (target.DefaultOutput == null)
+					File.Delete (output);
 				Notify ("processExited:", pid);
 			});
 			return process;

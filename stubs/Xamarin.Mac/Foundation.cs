@@ -188,6 +188,10 @@ namespace Foundation {
 			return true;
 		}
 
+		// the wire form of the device services' property lists
+		internal static NSObject FromData (byte [] data) => FromPList (PList.PropertyListParser.Parse (data));
+		internal byte [] ToXml () => Encoding.UTF8.GetBytes (ToPList (this).ToXmlPropertyList ());
+
 		internal static NSObject FromPList (PList.NSObject obj)
 		{
 			switch (obj) {

@@ -1,135 +1,255 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 
 using Foundation;
+using ObjCRuntime;
 using Xamarin.Hosting.Bindings;
+using Xamarin.Localization.Mlaunch;
 
 namespace Xamarin.Hosting {
+	// A device connected to this computer: an AMDeviceRef of MobileDevice.framework, with the
+	// DTDeviceKit token and connection objects Xcode keeps for it.
 	public class RealDevice : IDevice {
-		public string Name => throw new NotImplementedException ();
-		public string UUID => throw new NotImplementedException ();
-		public string DeviceIdentifier => throw new NotImplementedException ();
-		public string DeviceClass => throw new NotImplementedException ();
-		public string CompanionIdentifier => throw new NotImplementedException ();
-		public InterfaceType InterfaceType => throw new NotImplementedException ();
-		public bool IsPaired => throw new NotImplementedException ();
-		public bool IsValid => throw new NotImplementedException ();
-		public bool IsIOS => throw new NotImplementedException ();
-		public bool IsWatchOS => throw new NotImplementedException ();
-		public Version ProductVersion => throw new NotImplementedException ();
-		public string ProductVersionAsString => throw new NotImplementedException ();
-		public IntPtr AMDevice => throw new NotImplementedException ();
-		public string ActivationState => throw new NotImplementedException ();
-		public string BluetoothAddress => throw new NotImplementedException ();
-		public string BuildVersion => throw new NotImplementedException ();
-		public string CPUArchitecture => throw new NotImplementedException ();
-		public string DeveloperStatus => throw new NotImplementedException ();
-		public string DeviceColor => throw new NotImplementedException ();
-		public string DeviceEnclosureColor => throw new NotImplementedException ();
-		public string DevToolsAvailable => throw new NotImplementedException ();
-		public string HardwareModel => throw new NotImplementedException ();
-		public string InternationalMobileEquipmentIdentity => throw new NotImplementedException ();
-		public string ModelNumber => throw new NotImplementedException ();
-		public string ProductType => throw new NotImplementedException ();
-		public string SerialNumber => throw new NotImplementedException ();
-		public string WiFiAddress => throw new NotImplementedException ();
-		public ulong? AmountDataAvailable => throw new NotImplementedException ();
-		public ulong? TotalDataCapacity => throw new NotImplementedException ();
-		public int? BatteryCurrentCapacity => throw new NotImplementedException ();
-		public long? ChipID => throw new NotImplementedException ();
-		public long? ProductionSOC => throw new NotImplementedException ();
-		public long? UniqueChipID => throw new NotImplementedException ();
-		public bool? EnableWifiDebugging => throw new NotImplementedException ();
-		public bool? PasswordProtected => throw new NotImplementedException ();
-		public bool? WatchCompanionCapability => throw new NotImplementedException ();
-		public bool? IsUsable => throw new NotImplementedException ();
-		public string [] WirelessHosts => throw new NotImplementedException ();
+		DTDKRemoteDeviceToken token;
+		DTDKRemoteDeviceConnection connection;
 
-		public void StartSession () => throw new NotImplementedException ();
-		public void StopSession () => throw new NotImplementedException ();
-		public void ExecuteWithSession (System.Action action) => throw new NotImplementedException ();
-		public IntPtr SecureStartService (string name) => throw new NotImplementedException ();
-		public void ValidateProvisioningProfile (AppBundle bundle) => throw new NotImplementedException ();
-		public NSArray CopyProvisioningProfiles (int unused) => throw new NotImplementedException ();
-		public void InstallProvisioningProfile (IntPtr profile) => throw new NotImplementedException ();
-		public bool IsApplicationInstalled (string bundleId) => throw new NotImplementedException ();
-		public Task<bool> IsUnlockedAsync () => throw new NotImplementedException ();
-		public Task WaitForUnlockedAsync () => throw new NotImplementedException ();
-		public Task MountDeveloperDiskImageAsync () => throw new NotImplementedException ();
-		public Task<DeviceApplication> FindApplicationAsync (string bundleId) => throw new NotImplementedException ();
-		public Task<RealDevice> LookupWatchDeviceAsync () => throw new NotImplementedException ();
-		public Task<RealDevice> LookupContainerDeviceAsync () => throw new NotImplementedException ();
-		public Task<DTXConnection> GetPrimaryInstrumentsServerAsync () => throw new NotImplementedException ();
-		public Task CreateTcpTunnel (LaunchConfig config) => throw new NotImplementedException ();
+		public RealDevice (IntPtr amDevice)
+		{
+			AMDevice = amDevice;
+		}
+
+		public IntPtr AMDevice { get; }
+
+		DTDKRemoteDeviceToken Token => token ?? (token = Runtime.GetNSObject<DTDKRemoteDeviceToken> (DTDKRemoteDeviceToken.TokenWithDeviceIdentifier (UUID)));
+		DTDKRemoteDeviceConnection Connection => connection ?? (connection = DTDKRemoteDeviceConnection.ConnectionForDeviceRef (AMDevice));
+
+		public string UUID => NSString.FromHandle (MobileDevice.AMDeviceCopyDeviceIdentifier (AMDevice));
+		public string DeviceIdentifier => Connection.Identifier;
+		public string CompanionIdentifier => Connection.CompanionIdentifier;
+		public InterfaceType InterfaceType => (InterfaceType) MobileDevice.AMDeviceGetInterfaceType (AMDevice);
+		public bool IsPaired => MobileDevice.AMDeviceIsPaired (AMDevice) != 0;
+		public bool IsValid => MobileDevice.AMDeviceGetConnectionID (AMDevice) != 0;
+		public bool IsWatchOS => DeviceClass == "Watch";
+		public bool IsIOS => DeviceClass == "iPhone" || DeviceClass == "iPad" || DeviceClass == "iPod";
+		public bool? IsUsable => IsPaired && IsValid;
+
+		public Version ProductVersion {
+			get {
+				var version = ProductVersionAsString;
+				return Version.Parse (version.Contains ('.') ? version : version + ".0");
+			}
+		}
+
+		// Lockdown values
+		public string Name => GetValue ("DeviceName")?.ToString ();
+		public string DeviceClass => GetValue ("DeviceClass")?.ToString ();
+		public string ProductVersionAsString => GetValue ("ProductVersion")?.ToString ();
+		public string ActivationState => GetValue ("ActivationState")?.ToString ();
+		public string BluetoothAddress => GetValue ("BluetoothAddress")?.ToString ();
+		public string BuildVersion => GetValue ("BuildVersion")?.ToString ();
+		public string CPUArchitecture => GetValue ("CPUArchitecture")?.ToString ();
+		public string DeveloperStatus => GetValue ("DeveloperStatus", "com.apple.xcode.developerdomain")?.ToString ();
+		public string DeviceColor => GetValue ("DeviceColor")?.ToString ();
+		public string DeviceEnclosureColor => GetValue ("DeviceEnclosureColor")?.ToString ();
+		public string DevToolsAvailable => GetValue ("DevToolsAvailable", "com.apple.xcode.developerdomain")?.ToString ();
+		public string HardwareModel => GetValue ("HardwareModel")?.ToString ();
+		public string InternationalMobileEquipmentIdentity => GetValue ("InternationalMobileEquipmentIdentity")?.ToString ();
+		public string ModelNumber => GetValue ("ModelNumber")?.ToString ();
+		public string ProductType => GetValue ("ProductType")?.ToString ();
+		public string SerialNumber => GetValue ("SerialNumber")?.ToString ();
+		public string WiFiAddress => GetValue ("WiFiAddress")?.ToString ();
+		public ulong? AmountDataAvailable => (ulong?) (GetValue ("AmountDataAvailable", "com.apple.disk_usage") as NSNumber)?.Int64Value;
+		public ulong? TotalDataCapacity => (ulong?) (GetValue ("TotalDataCapacity", "com.apple.disk_usage") as NSNumber)?.Int64Value;
+		public int? BatteryCurrentCapacity => (GetValue ("BatteryCurrentCapacity", "com.apple.mobile.battery") as NSNumber)?.Int32Value;
+		public long? ChipID => (GetValue ("ChipID") as NSNumber)?.Int64Value;
+		public long? ProductionSOC => (GetValue ("ProductionSOC") as NSNumber)?.Int64Value;
+		public long? UniqueChipID => (GetValue ("UniqueChipID") as NSNumber)?.Int64Value;
+		public bool? EnableWifiDebugging => (GetValue ("EnableWifiDebugging", "com.apple.mobile.wireless_lockdown") as NSNumber)?.BoolValue;
+		public bool? PasswordProtected => (GetValue ("PasswordProtected") as NSNumber)?.BoolValue;
+		public bool? WatchCompanionCapability => (GetValue ("WatchCompanionCapability") as NSNumber)?.BoolValue;
+
+		public string [] WirelessHosts {
+			get {
+				var hosts = GetValue ("WirelessHosts", "com.apple.xcode.developerdomain") as NSArray;
+				return hosts == null ? null : NSArray.ArrayFromHandle<NSObject> (hosts.Handle).Select (v => v.ToString ()).ToArray ();
+			}
+		}
+
+		NSObject GetValue (string key, string domain = null)
+		{
+			var nativeDomain = NSString.CreateNative (domain);
+			var nativeKey = NSString.CreateNative (key);
+			var rv = Runtime.GetNSObject (MobileDevice.AMDeviceCopyValue (AMDevice, nativeDomain, nativeKey));
+			NSString.ReleaseNative (nativeKey);
+			NSString.ReleaseNative (nativeDomain);
+			return rv;
+		}
+
+		static void Check (uint rv, string method)
+		{
+			if (rv != 0)
+				throw new MobileDeviceException (rv, method);
+		}
+
+		public void StartSession ()
+		{
+			Check (MobileDevice.AMDeviceConnect (AMDevice), "AMDeviceConnect");
+			Check (MobileDevice.AMDeviceValidatePairing (AMDevice), "AMDeviceValidatePairing");
+			Check (MobileDevice.AMDeviceStartSession (AMDevice), "AMDeviceStartSession");
+		}
+
+		public void StopSession ()
+		{
+			Check (MobileDevice.AMDeviceStopSession (AMDevice), "AMDeviceStopSession");
+			Check (MobileDevice.AMDeviceDisconnect (AMDevice), "AMDeviceDisconnect");
+		}
+
+		public void ExecuteWithSession (System.Action action)
+		{
+			StartSession ();
+			try {
+				action ();
+			} finally {
+				StopSession ();
+			}
+		}
+
+		public IntPtr SecureStartService (string name)
+		{
+			var nativeName = NSString.CreateNative (name);
+			try {
+				Check (MobileDevice.AMDeviceSecureStartService (AMDevice, nativeName, IntPtr.Zero, out var service), "AMDeviceSecureStartService (" + name + ")");
+				return service;
+			} finally {
+				NSString.ReleaseNative (nativeName);
+			}
+		}
+
+		// An app whose provisioning profile doesn't include this device can't be installed.
+		public void ValidateProvisioningProfile (AppBundle bundle)
+		{
+			var path = Path.Combine (bundle.BundlePath, "embedded.mobileprovision");
+			if (!File.Exists (path))
+				return;
+			var profile = MobileDevice.MISProfileCreateWithFile (path);
+			if (profile != IntPtr.Zero && MobileDevice.MISProvisioningProfileProvisionsAllDevices (profile))
+				return;
+			var devices = profile == IntPtr.Zero ? null : MobileDevice.MISProvisioningProfileGetProvisionedDevices (profile);
+			if (devices == null || !devices.Contains (UUID))
+				throw new HostingException (26, MLResources.HE0026, bundle.BundlePath, Name, UUID);
+		}
+
+		public NSArray CopyProvisioningProfiles (int options)
+		{
+			return Runtime.GetNSObject<NSArray> (MobileDevice.AMDeviceCopyProvisioningProfiles (AMDevice));
+		}
+
+		public void InstallProvisioningProfile (IntPtr profile)
+		{
+			Check (MobileDevice.AMDeviceInstallProvisioningProfile (AMDevice, profile), "AMDeviceInstallProvisioningProfile");
+		}
+
+		public bool IsApplicationInstalled (string bundleId)
+		{
+			Check (MobileDevice.AMDeviceLookupApplications (AMDevice, IntPtr.Zero, out var apps), "AMDeviceLookupApplications");
+			return Runtime.GetNSObject<NSDictionary> (apps).ContainsKey (new NSString (bundleId));
+		}
+
+		public Task<bool> IsUnlockedAsync ()
+		{
+			return Task.Run (() => Token.IsPasscodeLockedObj?.BoolValue != true);
+		}
+
+		public async Task WaitForUnlockedAsync ()
+		{
+			if (await IsUnlockedAsync ())
+				return;
+			Console.WriteLine ("Waiting for the device '{0}' to be unlocked...", Name);
+			while (!await IsUnlockedAsync ())
+				await Task.Delay (500);
+		}
+
+		public Task MountDeveloperDiskImageAsync ()
+		{
+			return Task.Run (() => {
+				var error = IntPtr.Zero;
+				if (!Token.MountDeveloperDiskImage (ref error))
+					throw new HostingException (25, MLResources.HE0025, Name, Runtime.GetNSObject (error));
+			});
+		}
+
+		public async Task<DeviceApplication> FindApplicationAsync (string bundleId)
+		{
+			var fetched = new TaskCompletionSource<bool> ();
+			Token.FetchApplications (() => fetched.TrySetResult (true));
+			await fetched.Task;
+			var app = Token.Applications?.ToArray<DTDKApplication> ().FirstOrDefault (v => v.BundleIdentifier == bundleId);
+			if (app == null)
+				throw new HostingException (23, MLResources.HE0023, bundleId, Name);
+			return new DeviceApplication (this, app);
+		}
+
+		// The watch paired with this phone.
+		public Task<RealDevice> LookupWatchDeviceAsync ()
+		{
+			var uuid = UUID;
+			return DeviceDiscovery.FindAsync (v => v.CompanionIdentifier == uuid);
+		}
+
+		// The phone a watch is paired with; a phone is its own container.
+		public Task<RealDevice> LookupContainerDeviceAsync ()
+		{
+			var companion = CompanionIdentifier;
+			return IsWatchOS ? DeviceDiscovery.FindAsync (v => v.UUID == companion) : Task.FromResult (this);
+		}
+
+		public Task<DTXConnection> GetPrimaryInstrumentsServerAsync ()
+		{
+			return Task.Run (() => Token.PrimaryInstrumentsServer ?? throw new HostingException (8, MLResources.HE0008, Name, "com.apple.instruments.remoteserver"));
+		}
+
+		// Carries each connection to the host port on this computer to the device port.
+		public Task CreateTcpTunnel (LaunchConfig config)
+		{
+			var listener = new TcpListener (IPAddress.Loopback, config.MacPort);
+			listener.Start ();
+			return Task.Run (async () => {
+				while (true) {
+					var client = await listener.AcceptSocketAsync ();
+					var port = (ushort) IPAddress.HostToNetworkOrder ((short) config.DevicePort);
+					if (MobileDevice.USBMuxConnectByPort (MobileDevice.AMDeviceGetConnectionID (AMDevice), port, out var socket) != 0) {
+						Console.WriteLine ("Could not connect to the port {0} of the device '{1}'.", config.DevicePort, Name);
+						client.Dispose ();
+						continue;
+					}
+					var device = new Socket (new SafeSocketHandle ((IntPtr) socket, true));
+					_ = Pump (client, device);
+					_ = Pump (device, client);
+				}
+			});
+		}
+
+		static async Task Pump (Socket from, Socket to)
+		{
+			var buffer = new byte [4096];
+			try {
+				int read;
+				while ((read = await from.ReceiveAsync (buffer, SocketFlags.None)) > 0)
+					await to.SendAsync (new ArraySegment<byte> (buffer, 0, read), SocketFlags.None);
+				to.Shutdown (SocketShutdown.Send);
+			} catch (SocketException) {
+			} catch (ObjectDisposedException) {
+			}
+		}
 
 		string IDevice.DescriptiveName => Name;
 		string IDevice.UDID => UUID;
-		bool IDevice.SupportsFeature (string service) => throw new NotImplementedException ();
+		bool IDevice.SupportsFeature (string service) => service == "com.apple.instruments.remoteserver" && Token.PrimaryInstrumentsServer != null;
 		async Task<IDevice> IDevice.LookupContainerDeviceAsync () => await LookupContainerDeviceAsync ();
 		async Task<IDevice> IDevice.LookupWatchDeviceAsync () => await LookupWatchDeviceAsync ();
-	}
-
-	public static class DeviceDiscovery {
-		public static bool IncludeWirelessDevices { get; set; } = true;
-		public static Task<RealDevice> FindDeviceAsync (string name) => throw new NotImplementedException ();
-		public static Task<RealDevice> FindDeviceAsync (string name, bool a, bool b) => throw new NotImplementedException ();
-		public static Task EnumerateDevicesAsync (TimeSpan timeout, Func<RealDevice, Task> callback) => throw new NotImplementedException ();
-	}
-
-	public class DeviceApplication {
-		public string BundleIdentifier => throw new NotImplementedException ();
-		public event EventHandler<LaunchedEventArgs> Launched;
-		public event EventHandler Exited;
-		public void Kill () => throw new NotImplementedException ();
-		public Task LaunchAssetsProviderAsync (string path) => throw new NotImplementedException ();
-		public void Launch (string [] args, System.Collections.Generic.Dictionary<string, string> env, bool a, bool waitForNativeDebugger, AppBundle bundle) => throw new NotImplementedException ();
-	}
-
-	public static class AppListService {
-		public static System.Xml.XmlDocument GetApplicationListXml (RealDevice device) => throw new NotImplementedException ();
-		public static System.IO.Stream GetApplicationList (RealDevice device) => throw new NotImplementedException ();
-	}
-
-	public static class Logger {
-		public static void LogToConsole (string device_name) => throw new NotImplementedException ();
-	}
-
-	public static class MobileDevice {
-		public static double MobileDeviceVersionNumber => throw new NotImplementedException ();
-		public static int AMDServiceConnectionGetSocket (IntPtr svc) => throw new NotImplementedException ();
-		public static IntPtr AMDServiceConnectionGetSecureIOContext (IntPtr svc) => throw new NotImplementedException ();
-		public static IntPtr AFCConnectionCreate (int a, int socket, int b, int c, IntPtr d) => throw new NotImplementedException ();
-		public static void AFCConnectionSetSecureContext (IntPtr conn, IntPtr ctx) => throw new NotImplementedException ();
-		public static uint AFCDirectoryCreate (IntPtr conn, string path) => throw new NotImplementedException ();
-		public static uint AFCFileRefOpen (IntPtr conn, string path, int mode, out long handle) => throw new NotImplementedException ();
-		public static uint AFCFileRefWrite (IntPtr conn, long handle, byte [] buf, uint len) => throw new NotImplementedException ();
-		public static uint AFCFileRefRead (IntPtr conn, long handle, byte [] buf, ref nint len) => throw new NotImplementedException ();
-		public static uint AFCFileRefClose (IntPtr conn, long handle) => throw new NotImplementedException ();
-		public static uint AFCConnectionClose (IntPtr conn) => throw new NotImplementedException ();
-		public static uint AFCFileInfoOpen (IntPtr conn, string path, out nint info) => throw new NotImplementedException ();
-		public static uint AFCKeyValueRead (IntPtr info, out IntPtr key, out IntPtr value) => throw new NotImplementedException ();
-		public static uint AFCKeyValueClose (IntPtr info) => throw new NotImplementedException ();
-		public static uint AFCDirectoryOpen (IntPtr conn, string path, out IntPtr dir) => throw new NotImplementedException ();
-		public static uint AFCDirectoryRead (IntPtr conn, IntPtr dir, out IntPtr entry) => throw new NotImplementedException ();
-		public static uint AFCDirectoryClose (IntPtr conn, IntPtr dir) => throw new NotImplementedException ();
-		public static uint AFCRemovePath (IntPtr conn, string path) => throw new NotImplementedException ();
-		public static uint AMDeviceSecureUninstallApplication (IntPtr zero, IntPtr device, IntPtr bundleId, IntPtr options, ProgressCallback callback, IntPtr context) => throw new NotImplementedException ();
-		public static uint AMDeviceSecureInstallApplicationBundle (IntPtr device, IntPtr url, IntPtr options, ProgressCallback callback) => throw new NotImplementedException ();
-		public static uint AMDeviceSecureUpgradeApplication (IntPtr service, IntPtr device, IntPtr url, IntPtr options, ProgressCallback callback, IntPtr context) => throw new NotImplementedException ();
-		public static uint AMDeviceSecureInstallApplication (IntPtr service, IntPtr device, IntPtr url, IntPtr options, ProgressCallback callback, IntPtr context) => throw new NotImplementedException ();
-		public static uint AMDeviceLookupApplications (IntPtr device, IntPtr options, out IntPtr apps) => throw new NotImplementedException ();
-		public static uint AMDeviceSecureTransferPath (IntPtr zero, IntPtr device, IntPtr url, IntPtr options, ProgressCallback callback, IntPtr context) => throw new NotImplementedException ();
-		public static IntPtr MISProfileCreateWithFile (string path) => throw new NotImplementedException ();
-		public static IntPtr MISProvisioningProfileGetUUID (IntPtr profile, IntPtr unused) => throw new NotImplementedException ();
-		public static string [] MISProvisioningProfileGetProvisionedDevices (IntPtr profile) => throw new NotImplementedException ();
-	}
-}
-
-namespace Xamarin.Debugging {
-	public class DebugService {
-		public DebugService (Xamarin.Hosting.RealDevice device) => throw new NotImplementedException ();
-		public void Kill (int pid) => throw new NotImplementedException ();
-		public void StartSession (string [] args) => throw new NotImplementedException ();
-		public void Detach () => throw new NotImplementedException ();
 	}
 }

@@ -159,7 +159,7 @@ namespace Xamarin.Hosting {
 		}
 
 		// Shows the output of the processes launched through the channel, and reports their launch and exit.
-		static void Observe (DTXChannel channel, LaunchConfig config)
+		internal static void Observe (DTXChannel channel, Action<int> launched, System.Action exited)
 		{
 			channel.SetMessageHandler ((obj) => {
 				var message = Runtime.GetNSObject<DTXMessage> (obj.Handle);
@@ -169,13 +169,18 @@ namespace Xamarin.Hosting {
 					Console.Write (values [0]);
 					break;
 				case "processLaunched:":
-					config.OnLaunched (config.AppBundle.BundleIdentifier, ((NSNumber) values [0]).Int32Value);
+					launched?.Invoke (((NSNumber) values [0]).Int32Value);
 					break;
 				case "processExited:":
-					config.OnExited (null);
+					exited ();
 					break;
 				}
 			});
+		}
+
+		static void Observe (DTXChannel channel, LaunchConfig config)
+		{
+			Observe (channel, (pid) => config.OnLaunched (config.AppBundle.BundleIdentifier, pid), () => config.OnExited (null));
 		}
 
 		// Launches the watch app of the config on the watch paired with the container device.

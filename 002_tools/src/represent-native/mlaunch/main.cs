@@ -474,7 +474,7 @@ namespace Xamarin.Launcher {
 					}
 				}
 				config.Device = device;
-				if (action == Action.LaunchDeviceBundleId) {
+				if (action == Action.LaunchDeviceBundleId || (action == Action.DebugDevice && !Directory.Exists (app_path))) {
 					if (launch_today_view_for_extensions) {
 						await Services.LaunchTodayViewForExtensionsAsync (observe_config, device, app_path);
 					} else if (app_path != "none") {
