@@ -95,6 +95,15 @@ namespace Xamarin.Launcher.Tests {
 			File.WriteAllText (Path2 ("Library", "Developer", "CoreSimulator", "Devices", "device_set.plist"), PList ($"<key>DevicePairs</key><dict><key>{pair}</key><dict><key>companion</key><string>{companion}</string><key>gizmo</key><string>{gizmo}</string></dict></dict>"));
 		}
 
+		// A device connected to this computer, as the README says to make one; extra is more of its device.plist.
+		public string MakeDevice (string udid, string name, string deviceClass, string version, string interfaceType = "USB", string extra = "")
+		{
+			var path = Path2 ("Library", "MobileDevice", "Devices", udid);
+			Directory.CreateDirectory (path);
+			File.WriteAllText (Path.Combine (path, "device.plist"), PList ($"<key>DeviceName</key><string>{name}</string><key>DeviceClass</key><string>{deviceClass}</string><key>ProductVersion</key><string>{version}</string><key>InterfaceType</key><string>{interfaceType}</string>{extra}"));
+			return path;
+		}
+
 		// Waits until the file exists and contains the text.
 		public static string WaitForText (string path, string text, int seconds = 30)
 		{
