@@ -192,9 +192,7 @@ namespace DTXConnectionServices {
 				return new NSNumber (launched);
 			case "com.apple.instruments.server.services.watchprocesscontrol launchWatchAppWithBundleIdentifier:options:":
 				var options = (NSDictionary) args [1];
-				var environment = new NSMutableDictionary ();
-				foreach (var kvp in ((NSDictionary) options ["environment"]).Keys)
-					environment.Add (kvp, ((NSDictionary) options ["environment"]) [kvp]);
+				var environment = new NSMutableDictionary ((NSDictionary) options ["environment"]);
 				// what the watch app is launched for
 				environment.Add ((NSString) "WATCHKIT_LAUNCH_MODE", options ["launchMode"]);
 				if (options ["notificationPayload"] != null)
@@ -219,9 +217,7 @@ namespace DTXConnectionServices {
 
 		static NSDictionary Options (NSDictionary options, NSObject environment, NSObject arguments)
 		{
-			var rv = new NSMutableDictionary ();
-			foreach (var key in options.Keys)
-				rv.Add (key, options [key]);
+			var rv = new NSMutableDictionary (options);
 			rv.Add ((NSString) "environment", environment);
 			rv.Add ((NSString) "arguments", arguments);
 			return rv;

@@ -73,6 +73,14 @@ namespace Xamarin.Hosting {
 			return Directory.Exists (container) ? Directory.GetDirectories (container, "*.app").FirstOrDefault () : null;
 		}
 
+		// The Info.plist values of an installed app, and its Path.
+		public static NSMutableDictionary AppInfo (string app)
+		{
+			var rv = new NSMutableDictionary (NSDictionary.FromFile (System.IO.Path.Combine (app, "Info.plist")));
+			rv.Add ((NSString) "Path", (NSString) app);
+			return rv;
+		}
+
 		public IEnumerable<string> Applications => Directory.Exists (System.IO.Path.Combine (Path, "Applications")) ? Directory.GetDirectories (System.IO.Path.Combine (Path, "Applications")).SelectMany (v => Directory.GetDirectories (v, "*.app")) : Enumerable.Empty<string> ();
 
 		public DTXConnectionServices.IInstrumentsHost PairedWatch => All.FirstOrDefault (v => v.Values ["CompanionIdentifier"]?.ToString () == Udid);
@@ -226,12 +234,8 @@ namespace Xamarin.Hosting {
 		{
 			var rv = new NSMutableDictionary ();
 			foreach (var app in Device (device).Applications) {
-				var info = NSDictionary.FromFile (Path.Combine (app, "Info.plist"));
-				var entry = new NSMutableDictionary ();
-				foreach (var key in info.Keys)
-					entry.Add (key, info [key]);
-				entry.Add ((NSString) "Path", (NSString) app);
-				rv.Add (info ["CFBundleIdentifier"], entry);
+				var info = StandInDevice.AppInfo (app);
+				rv.Add (info ["CFBundleIdentifier"], info);
 			}
 			apps = rv.Handle;
 			return kAMDSuccess;

@@ -91,11 +91,7 @@ namespace Xamarin.Hosting {
 		NSDictionary Browse ()
 		{
 			var list = Device.Applications.Select (app => {
-				var info = NSDictionary.FromFile (Path.Combine (app, "Info.plist"));
-				var entry = new NSMutableDictionary ();
-				foreach (var key in info.Keys)
-					entry.Add (key, info [key]);
-				entry.Add ((NSString) "Path", (NSString) app);
+				var entry = StandInDevice.AppInfo (app);
 				var pid = AppProcess.Find (AppProcess.Executable (app)).FirstOrDefault ();
 				if (pid > 0)
 					entry.Add ((NSString) "pid", new NSNumber (pid));
@@ -220,6 +216,7 @@ namespace Xamarin.Hosting {
 		// An AFC connection: the files under the service's folder of the device.
 		class AFCConnection : NSObject {
 			public string Root;
+			public long LastFile;
 			public readonly Dictionary<long, FileStream> Files = new Dictionary<long, FileStream> ();
 
 			// the path on this machine, or null when it leaves the root
@@ -340,7 +337,7 @@ namespace Xamarin.Hosting {
 				return kAFCPermissionDenied;
 			if (mode == 1 && !File.Exists (full))
 				return kAFCObjectNotFound;
-			handle = afc.Files.Count + 1;
+			handle = ++afc.LastFile;
 			afc.Files [handle] = mode == 1 ? File.OpenRead (full) : File.Create (full);
 			return kAFCSuccess;
 		}

@@ -242,6 +242,16 @@ namespace Foundation {
 	}
 
 	public class NSMutableDictionary : NSDictionary {
+		public NSMutableDictionary ()
+		{
+		}
+
+		public NSMutableDictionary (NSDictionary other)
+		{
+			keys.AddRange (other.keys);
+			values.AddRange (other.values);
+		}
+
 		public void Add (NSObject key, NSObject value)
 		{
 			var index = keys.IndexOf (key);
