@@ -100,6 +100,15 @@ namespace Xamarin.Launcher.Tests {
 				Assert.Equal ("T", File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2]);
 				Assert.Equal (string.Empty, File.ReadAllText (m.Path2 ("out.txt")));
 				Process.GetProcessById (pid).Kill ();
+				Assert.Equal ("Booted", StateOfOnlyDevice (m));
+			}
+			using (var m = new Mlaunch ()) {
+				m.MakeApp ("App.app", "com.example.app", "echo running");
+				var r = m.Run ("--debugsim=App.app", iOS10, "--wait-for-exit=false", "--quiet-simulator");
+				var pid = int.Parse (System.Text.RegularExpressions.Regex.Match (r.Output, "with pid ([0-9]+)").Groups [1].Value);
+				Assert.Equal ("T", File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2]);
+				Process.GetProcessById (pid).Kill ();
+				Assert.Equal ("Shutdown", StateOfOnlyDevice (m));
 			}
 		}
 

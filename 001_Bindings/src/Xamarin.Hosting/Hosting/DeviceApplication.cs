@@ -30,7 +30,8 @@ namespace Xamarin.Hosting {
 		public void Launch (string [] args, Dictionary<string, string> env, bool killExisting, bool waitForNativeDebugger, AppBundle bundle)
 		{
 			channel = device.GetPrimaryInstrumentsServerAsync ().GetAwaiter ().GetResult ().CreateProcessControlChannel ();
-			Services.Observe (channel, null, () => Exited?.Invoke (this, EventArgs.Empty));
+			var ready = new TaskCompletionSource<bool> ();
+			Services.Observe (channel, null, () => Exited?.Invoke (this, EventArgs.Empty), ready.Task);
 			var environment = new NSMutableDictionary ();
 			if (env != null) {
 				foreach (var kvp in env)
@@ -47,6 +48,7 @@ namespace Xamarin.Hosting {
 			if (waitForNativeDebugger)
 				Console.WriteLine ("The application is waiting for a native debugger to attach to the pid {0}.", pid);
 			Launched?.Invoke (this, new LaunchedEventArgs (app.BundleIdentifier, pid));
+			ready.SetResult (true);
 		}
 
 		public void Kill ()

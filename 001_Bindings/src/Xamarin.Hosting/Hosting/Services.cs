@@ -158,39 +158,48 @@ namespace Xamarin.Hosting {
 			return reply;
 		}
 
-		// Shows the output of the processes launched through the channel, and reports their launch and exit.
-		internal static void Observe (DTXChannel channel, Action<int> launched, System.Action exited)
+		// Shows the output of the processes launched through the channel, and reports their launch
+		// and exit; output and exit wait until the launch has been reported (ready).
+		internal static void Observe (DTXChannel channel, Action<int> launched, System.Action exited, Task ready)
 		{
 			channel.SetMessageHandler ((obj) => {
 				var message = Runtime.GetNSObject<DTXMessage> (obj.Handle);
 				var values = NSArray.ArrayFromHandle<NSObject> (message.OrderedValues.Handle);
 				switch (message.Object?.ToString ()) {
 				case "outputReceived:fromProcess:atTime:":
+					ready.Wait ();
 					Console.Write (values [0]);
 					break;
 				case "processLaunched:":
 					launched?.Invoke (((NSNumber) values [0]).Int32Value);
 					break;
 				case "processExited:":
+					ready.Wait ();
 					exited ();
 					break;
 				}
 			});
 		}
 
-		static void Observe (DTXChannel channel, LaunchConfig config)
+		static TaskCompletionSource<bool> Observe (DTXChannel channel, LaunchConfig config)
 		{
-			Observe (channel, (pid) => config.OnLaunched (config.AppBundle.BundleIdentifier, pid), () => config.OnExited (null));
+			var ready = new TaskCompletionSource<bool> ();
+			Observe (channel, (pid) => {
+				config.OnLaunched (config.AppBundle.BundleIdentifier, pid);
+				ready.TrySetResult (true);
+			}, () => config.OnExited (null), ready.Task);
+			return ready;
 		}
 
 		// Launches the watch app of the config on the watch paired with the container device.
 		static async Task<int> LaunchWatchAppAsync (IDevice container, LaunchConfig config)
 		{
 			var channel = (await container.GetPrimaryInstrumentsServerAsync ()).CreateWatchProcessControlChannel ();
-			Observe (channel, config);
+			var ready = Observe (channel, config);
 			var message = DTXMessage.MessageWithSelector (new Selector ("launchWatchAppWithBundleIdentifier:options:"), config.AppBundle.BundleIdentifier, LaunchOptions (config), IntPtr.Zero);
 			var pid = ((NSNumber) Check (await channel.SendControlAsync (message), container).Object).Int32Value;
 			config.OnLaunched (config.AppBundle.BundleIdentifier, pid);
+			ready.TrySetResult (true);
 			return pid;
 		}
 

@@ -12,7 +12,8 @@ namespace Xamarin.Launcher {
 		LaunchSimBundle = 1 << 2,
 		LaunchSimBundleId = 1 << 3,
 		InstallAndLaunchSimBundle = LaunchSimulator | InstallSim | LaunchSimBundle,
-		DebugSim = InstallAndLaunchSimBundle | 1 << 4,
+		// without LaunchSimulator, so that it stays DebugSim with --quiet-simulator (the launch boots the simulator unless quiet)
+		DebugSim = InstallSim | LaunchSimBundle | 1 << 4,
 		LaunchSimulatorAndLaunchBundleId = LaunchSimulator | LaunchSimBundleId,
 		InstallAndLaunchSimBundleId = InstallSim | LaunchSimulatorAndLaunchBundleId,
 
