@@ -83,7 +83,7 @@ namespace Xamarin.Hosting {
 				break;
 			default:
 				// AFC: served from the files directly; keep the connection open until it is closed
-				stream.Read (new byte [1], 0, 1);
+				stream.ReadByte ();
 				break;
 			}
 		}
