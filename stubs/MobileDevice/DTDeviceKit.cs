@@ -34,24 +34,6 @@ namespace DTDeviceKit {
 			return device == null ? null : new DTDKRemoteDeviceToken { device = device };
 		}
 
-		[Export ("deviceName")]
-		string DeviceName => device.Name;
-
-		[Export ("deviceClass")]
-		string DeviceClass => device.Values ["DeviceClass"]?.ToString ();
-
-		[Export ("productVersion")]
-		string ProductVersion => device.Values ["ProductVersion"]?.ToString ();
-
-		[Export ("buildVersion")]
-		string BuildVersion => device.Values ["BuildVersion"]?.ToString ();
-
-		[Export ("deviceIdentifier")]
-		string DeviceIdentifier => device.Udid;
-
-		[Export ("deviceIsPaired")]
-		bool DeviceIsPaired => device.Paired;
-
 		[Export ("isPasscodeLockedObj")]
 		NSNumber IsPasscodeLockedObj => new NSNumber (device.Locked);
 
@@ -65,48 +47,23 @@ namespace DTDeviceKit {
 		void FetchApplications (IntPtr callback) => BlockLiteral.Invoke (callback);
 
 		[Export ("applications")]
-		NSSet Applications => new NSSet (device.Applications.Select (v => (NSObject) new DTDKApplication (device, v)).ToArray ());
+		NSSet Applications => new NSSet (device.Applications.Select (v => (NSObject) new DTDKApplication (v)).ToArray ());
 	}
 
 	[Register ("DTDKApplication")]
 	class DTDKApplication : NSObject {
-		readonly StandInDevice device;
 		readonly string path;
-		readonly NSDictionary plist;
 
-		public DTDKApplication (StandInDevice device, string path)
+		public DTDKApplication (string path)
 		{
-			this.device = device;
 			this.path = path;
-			plist = NSDictionary.FromFile (Path.Combine (path, "Info.plist"));
 		}
 
 		[Export ("bundleIdentifier")]
-		string BundleIdentifier => plist ["CFBundleIdentifier"]?.ToString ();
-
-		[Export ("identifier")]
-		string Identifier => BundleIdentifier;
-
-		[Export ("executableName")]
-		string ExecutableName => plist ["CFBundleExecutable"]?.ToString ();
-
-		[Export ("name")]
-		string Name => plist ["CFBundleDisplayName"]?.ToString () ?? Path.GetFileNameWithoutExtension (path);
+		string BundleIdentifier => NSDictionary.FromFile (Path.Combine (path, "Info.plist")) ["CFBundleIdentifier"]?.ToString ();
 
 		[Export ("containerPath")]
 		string ContainerPath => path;
-
-		[Export ("subPath")]
-		string SubPath => string.Empty;
-
-		[Export ("deviceIdentifier")]
-		string DeviceIdentifier => device.Udid;
-
-		[Export ("plist")]
-		NSDictionary PList => plist;
-
-		[Export ("isFairPlayEncrypted")]
-		bool IsFairPlayEncrypted => false;
 	}
 
 	// Serves the on-demand resources of a local app (its OnDemandResources folder) to the device:

@@ -113,12 +113,6 @@ namespace DTXConnectionServices {
 
 		[Export ("error")]
 		NSError Error => error;
-
-		[Export ("errorStatus")]
-		int ErrorStatus => error == null ? 0 : 1;
-
-		[Export ("messageType")]
-		int MessageType => error == null ? 2 : 3;
 	}
 
 	[Register ("DTXChannel")]
@@ -139,16 +133,8 @@ namespace DTXConnectionServices {
 		[Export ("setMessageHandler:")]
 		void SetMessageHandler (IntPtr block) => handler = BlockLiteral.Copy (block);
 
-		[Export ("setDispatchTarget:")]
-		void SetDispatchTarget (NSObject target)
-		{
-		}
-
 		[Export ("sendControlAsync:replyHandler:")]
 		void SendControlAsync (DTXMessage message, IntPtr replyHandler) => BlockLiteral.Invoke (replyHandler, Reply (message).Handle);
-
-		[Export ("sendControlSync:replyHandler:")]
-		void SendControlSync (DTXMessage message, IntPtr replyHandler) => BlockLiteral.Invoke (replyHandler, Reply (message).Handle);
 
 		DTXMessage Reply (DTXMessage message)
 		{

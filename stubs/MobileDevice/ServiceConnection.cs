@@ -160,7 +160,7 @@ namespace Xamarin.Hosting {
 				pid = AppProcess.Start (executable, options, Path.Combine (device.Path, "syslog")).Id;
 				return "OK";
 			case 'q':
-				return packet == "qLaunchSuccess" ? (pid > 0 ? "OK" : "E01") : packet == "qProcessInfo" ? $"pid:{pid:x};" : string.Empty;
+				return packet == "qLaunchSuccess" && pid > 0 ? "OK" : "E01";
 			case 'v':
 				if (!packet.StartsWith ("vAttach;", StringComparison.Ordinal))
 					return string.Empty;

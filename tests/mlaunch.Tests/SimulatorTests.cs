@@ -130,6 +130,19 @@ namespace Xamarin.Launcher.Tests {
 		}
 
 		[Fact]
+		public void InstallAndLaunchByBundleIdCombine ()
+		{
+			using (var m = new Mlaunch ()) {
+				m.MakeApp ("App.app", "com.example.app", PrintArguments);
+				var r = m.Run ("--installsim=App.app", "--launchsimbundleid=com.example.app", iOS10, "--stdout=out.txt");
+				Assert.Equal (0, r.ExitCode);
+				Assert.Contains ("Installing 'com.example.app'", r.Output);
+				Assert.Equal ("K=\n", File.ReadAllText (m.Path2 ("out.txt")));
+				Assert.Equal ("Booted", StateOfOnlyDevice (m));
+			}
+		}
+
+		[Fact]
 		public void DeviceNameSpecPicksTheNewestRuntimeOrTheSdk ()
 		{
 			using (var m = new Mlaunch ()) {
