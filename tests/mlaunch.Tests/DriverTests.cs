@@ -70,6 +70,7 @@ namespace Xamarin.Launcher.Tests {
 				Assert.Contains ("Devices (3):", r.Output);
 				Assert.Contains ("AvailableDevices (2):", r.Output);
 				Assert.Contains ("SupportedRuntimes:", r.Output);
+				Assert.DoesNotContain ("Failed to dump data", r.Output);
 				doc.Load (m.Path2 ("sims.xml"));
 				var device = doc.SelectSingleNode ($"//AvailableDevices/SimDevice[@UDID='{phone}']");
 				Assert.Equal ("My iPhone", device.Attributes ["Name"].Value);

@@ -32,11 +32,7 @@ namespace Xamarin.Hosting {
 			channel = device.GetPrimaryInstrumentsServerAsync ().GetAwaiter ().GetResult ().CreateProcessControlChannel ();
 			var ready = new TaskCompletionSource<bool> ();
 			Services.Observe (channel, null, () => Exited?.Invoke (this, EventArgs.Empty), ready.Task);
-			var environment = new NSMutableDictionary ();
-			if (env != null) {
-				foreach (var kvp in env)
-					environment.Add ((NSString) kvp.Key, (NSString) kvp.Value);
-			}
+			var environment = Services.ToDictionary (env);
 			var options = new NSMutableDictionary ();
 			options.Add ((NSString) "StartSuspendedKey", NSNumber.FromBoolean (waitForNativeDebugger));
 			options.Add ((NSString) "KillExisting", NSNumber.FromBoolean (killExisting));

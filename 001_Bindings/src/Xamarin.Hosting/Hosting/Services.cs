@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 
 using Foundation;
@@ -123,18 +122,13 @@ namespace Xamarin.Hosting {
 				session.DoFetchEventForForPid (pid);
 			return Task.CompletedTask;
 		}
-	
+
 		// How a launch through CoreSimulator or instruments is to run the app.
 		static NSDictionary LaunchOptions (LaunchConfig config)
 		{
 			var options = new NSMutableDictionary ();
 			options.Add ((NSString) "arguments", NSArray.FromStrings ((config.Arguments ?? new List<string> ()).ToArray ()));
-			var environment = new NSMutableDictionary ();
-			if (config.Environment != null) {
-				foreach (var kvp in config.Environment)
-					environment.Add ((NSString) kvp.Key, (NSString) kvp.Value);
-			}
-			options.Add ((NSString) "environment", environment);
+			options.Add ((NSString) "environment", ToDictionary (config.Environment));
 			if (config.StdoutPath != null)
 				options.Add ((NSString) "stdout", (NSString) config.StdoutPath);
 			if (config.StderrPath != null)
@@ -144,6 +138,16 @@ namespace Xamarin.Hosting {
 			if (config.WatchNotificationFile != null)
 				options.Add ((NSString) "notificationPayload", (NSString) File.ReadAllText (config.WatchNotificationFile));
 			return options;
+		}
+
+		internal static NSDictionary ToDictionary (Dictionary<string, string> dict)
+		{
+			var rv = new NSMutableDictionary ();
+			if (dict != null) {
+				foreach (var kvp in dict)
+					rv.Add ((NSString) kvp.Key, (NSString) kvp.Value);
+			}
+			return rv;
 		}
 
 		static IDevice GetDevice (LaunchConfig config)
