@@ -59,7 +59,7 @@ namespace Xamarin.Launcher.Tests {
 				var r = m.Run ("--debugdev=com.example.app", "--wait-for-exit=false");
 				Assert.Equal (0, r.ExitCode);
 				var pid = Pid (r.Output);
-				Assert.Equal ("T", File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2]);
+				Assert.True (Mlaunch.Stops (pid));
 				Process.GetProcessById (pid).Kill ();
 			}
 		}

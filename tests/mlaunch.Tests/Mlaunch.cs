@@ -104,6 +104,17 @@ namespace Xamarin.Launcher.Tests {
 			return path;
 		}
 
+		// Whether the process stops (as it does to wait for a debugger) within a few seconds.
+		public static bool Stops (int pid)
+		{
+			for (int i = 0; i < 100; i++) {
+				if (File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2] == "T")
+					return true;
+				System.Threading.Thread.Sleep (100);
+			}
+			return false;
+		}
+
 		// Waits until the file exists and contains the text.
 		public static string WaitForText (string path, string text, int seconds = 30)
 		{

@@ -97,7 +97,7 @@ namespace Xamarin.Launcher.Tests {
 				var r = m.Run ("--debugsim=App.app", iOS10, "--wait-for-exit=false", "--stdout=out.txt");
 				Assert.Equal (0, r.ExitCode);
 				var pid = int.Parse (System.Text.RegularExpressions.Regex.Match (r.Output, "with pid ([0-9]+)").Groups [1].Value);
-				Assert.Equal ("T", File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2]);
+				Assert.True (Mlaunch.Stops (pid));
 				Assert.Equal (string.Empty, File.ReadAllText (m.Path2 ("out.txt")));
 				Process.GetProcessById (pid).Kill ();
 				Assert.Equal ("Booted", StateOfOnlyDevice (m));
@@ -106,7 +106,7 @@ namespace Xamarin.Launcher.Tests {
 				m.MakeApp ("App.app", "com.example.app", "echo running");
 				var r = m.Run ("--debugsim=App.app", iOS10, "--wait-for-exit=false", "--quiet-simulator");
 				var pid = int.Parse (System.Text.RegularExpressions.Regex.Match (r.Output, "with pid ([0-9]+)").Groups [1].Value);
-				Assert.Equal ("T", File.ReadAllText ($"/proc/{pid}/stat").Split (' ') [2]);
+				Assert.True (Mlaunch.Stops (pid));
 				Process.GetProcessById (pid).Kill ();
 				Assert.Equal ("Shutdown", StateOfOnlyDevice (m));
 			}
