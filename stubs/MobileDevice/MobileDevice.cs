@@ -229,6 +229,9 @@ namespace Xamarin.Hosting {
 		[DllImport ("libc")]
 		static extern int dup (int fd);
 
+		[DllImport ("libc")]
+		static extern int chmod (string path, int mode);
+
 		// Installed apps by bundle identifier, with their Info.plist values and Path.
 		public static uint AMDeviceLookupApplications (IntPtr device, IntPtr options, out IntPtr apps)
 		{
@@ -254,7 +257,8 @@ namespace Xamarin.Hosting {
 		// Copies the app into the device's Applications/<bundle id>/, reporting the progress.
 		static uint Install (StandInDevice device, string app, ProgressCallback callback, IntPtr context)
 		{
-			var bundle_id = NSDictionary.FromFile (Path.Combine (app, "Info.plist"))? ["CFBundleIdentifier"]?.ToString ();
+			var info = NSDictionary.FromFile (Path.Combine (app, "Info.plist"));
+			var bundle_id = info? ["CFBundleIdentifier"]?.ToString ();
 			if (bundle_id == null)
 				return kAMDInvalidArgumentError;
 			var profile = Path.Combine (app, "embedded.mobileprovision");
@@ -266,6 +270,9 @@ namespace Xamarin.Hosting {
 				Directory.Delete (container, true);
 			Progress (callback, context, "CopyingApplication", 40, Path.GetFileName (app));
 			SimDevice.CopyDirectory (app, Path.Combine (container, Path.GetFileName (app)));
+			// the installer makes the executable executable (an AFC upload drops the files' modes)
+			if (info ["CFBundleExecutable"] is NSObject executable)
+				chmod (Path.Combine (container, Path.GetFileName (app), executable.ToString ()), 0x1ed /* rwxr-xr-x */);
 			Progress (callback, context, "GeneratingApplicationMap", 90);
 			Progress (callback, context, "Complete", 100);
 			return kAMDSuccess;

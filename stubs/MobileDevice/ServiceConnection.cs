@@ -160,7 +160,7 @@ namespace Xamarin.Hosting {
 				pid = AppProcess.Start (executable, options, Path.Combine (device.Path, "syslog")).Id;
 				return "OK";
 			case 'q':
-				return packet == "qLaunchSuccess" && pid > 0 ? "OK" : "E01";
+				return packet == "qLaunchSuccess" && Stopped (pid) ? "OK" : "E01";
 			case 'v':
 				if (!packet.StartsWith ("vAttach;", StringComparison.Ordinal))
 					return string.Empty;
@@ -174,6 +174,22 @@ namespace Xamarin.Hosting {
 				return "X09";
 			default:
 				return string.Empty;
+			}
+		}
+
+		// Waits until the launched process has stopped itself for the debugger; false once it is gone.
+		static bool Stopped (int pid)
+		{
+			try {
+				while (true) {
+					var stat = File.ReadAllText ($"/proc/{pid}/stat");
+					var state = stat [stat.LastIndexOf (')') + 2];
+					if (state == 'T' || state == 'Z')
+						return state == 'T';
+					Thread.Sleep (10);
+				}
+			} catch (IOException) {
+				return false;
 			}
 		}
 
