@@ -269,10 +269,11 @@ namespace Xamarin.Hosting {
 			if (Directory.Exists (container))
 				Directory.Delete (container, true);
 			Progress (callback, context, "CopyingApplication", 40, Path.GetFileName (app));
-			SimDevice.CopyDirectory (app, Path.Combine (container, Path.GetFileName (app)));
+			var installed = Path.Combine (container, Path.GetFileName (app));
+			SimDevice.CopyDirectory (app, installed);
 			// the installer makes the executable executable (an AFC upload drops the files' modes)
 			if (info ["CFBundleExecutable"] is NSObject executable)
-				chmod (Path.Combine (container, Path.GetFileName (app), executable.ToString ()), 0x1ed /* rwxr-xr-x */);
+				chmod (Path.Combine (installed, executable.ToString ()), 0x1ed /* rwxr-xr-x */);
 			Progress (callback, context, "GeneratingApplicationMap", 90);
 			Progress (callback, context, "Complete", 100);
 			return kAMDSuccess;
