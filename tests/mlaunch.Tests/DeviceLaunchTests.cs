@@ -122,7 +122,7 @@ namespace Xamarin.Launcher.Tests {
 				m.MakeDevice ("WATCH1", "My Watch", "Watch", "5.3", "Companion", "<key>CompanionIdentifier</key><string>PHONE1</string>");
 				m.MakeApp ("App.app/Watch/W.app", "com.example.app.watchkitapp", "echo \"mode=$WATCHKIT_LAUNCH_MODE\"; sleep ${WATCH_SLEEP:-0}", "<key>UIDeviceFamily</key><array><integer>4</integer></array>");
 				Assert.Equal (0, m.Run ("--installdev=App.app", "--device=all").ExitCode);
-				var r = m.Run ("--launchdev=App.app/Watch/W.app", "--devname=PHONE1", "--watchlaunchmode=Complication");
+				var r = m.Run ("--launchdev=App.app/Watch/W.app", "--devname=PHONE1", "--watchlaunchmode=Complication", "--wait-for-exit");
 				Assert.Equal (0, r.ExitCode);
 				Assert.Contains ("Launched watch application 'com.example.app.watchkitapp' on 'My Watch'", r.Output);
 				Assert.Contains ("mode=Complication\n", r.Output);
