@@ -309,6 +309,7 @@ namespace Xamarin.Installation {
 					SafeUpgradeApplication (d, app);
 					break;
 				case UploadModes.Bundle:
+				case UploadModes.Bundle2:
 					InstallApplicationBundle (d, app);
 					break;
 				}
@@ -485,6 +486,7 @@ namespace Xamarin.Installation {
 							}
 							catch (Exception ex) {
 								ErrorHelper.Show (ErrorHelper.CreateWarning (1026, ex, Xamarin.Localization.Mlaunch.MLResources.ML1026, deviceName ?? d.Name, file));
+								continue;
 							}
 							if (delete) {
 								try {
@@ -523,6 +525,7 @@ namespace Xamarin.Installation {
 							Console.WriteLine ("Crash report {0} saved to {1}", file_to_download, target_filepath);
 						} catch (Exception ex) {
 							ErrorHelper.Show (ErrorHelper.CreateWarning (1026, ex, Xamarin.Localization.Mlaunch.MLResources.ML1026, deviceName ?? d.Name, file_to_download));
+							return Task.CompletedTask;
 						}
 						if (delete) {
 							try {

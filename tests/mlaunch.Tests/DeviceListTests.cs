@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Xml;
 
 using Xunit;
@@ -39,6 +40,7 @@ namespace Xamarin.Launcher.Tests {
 		{
 			using (var m = Setup ()) {
 				m.MakeDevice ("OTHER1", "Not Paired", "iPhone", "12.4", extra: "<key>Paired</key><false/><key>BuildVersion</key><string>16G77</string>");
+				File.WriteAllText (m.Path2 ("devs.xml"), new string ('x', 100000)); // an older, longer list
 				var r = m.Run ("--listdev=devs.xml", "--output-format=xml", "--list-extra-data", "--timeout=1");
 				Assert.Equal (0, r.ExitCode);
 				var doc = new XmlDocument ();

@@ -50,6 +50,8 @@ namespace Xamarin.Launcher.Tests {
 				Assert.True (File.Exists (Path.Combine (CrashReports (m), "App-1.ips")));
 				Assert.Contains ("error ML0081:", m.Run ("--download-crash-report=App-1.ips").Error);
 
+				Assert.Contains ("warning ML1026:", m.Run ("--download-crash-report=App-1.ips", "--download-crash-report-to=nodir/one.ips", "--delete-crash-report").Error);
+				Assert.True (File.Exists (Path.Combine (CrashReports (m), "App-1.ips")));
 				Assert.Equal (0, m.Run ("--download-crash-report=App-1.ips", "--download-crash-report-to=one.ips", "--delete-crash-report").ExitCode);
 				Assert.False (File.Exists (Path.Combine (CrashReports (m), "App-1.ips")));
 				Assert.Contains ("warning ML1026:", m.Run ("--download-crash-report=App-1.ips", "--download-crash-report-to=one.ips").Error);
@@ -67,6 +69,11 @@ namespace Xamarin.Launcher.Tests {
 				Assert.Equal ("crash two", File.ReadAllText (m.Path2 ("all", "App-2.ips")));
 				Assert.False (File.Exists (Path.Combine (CrashReports (m), "App-2.ips")));
 				Assert.True (File.Exists (Path.Combine (CrashReports (m), "Retired", "Old.ips")));
+				// a report that can't be written stays on the device
+				File.WriteAllText (Path.Combine (CrashReports (m), "App-3.ips"), "crash three");
+				Directory.CreateDirectory (m.Path2 ("all", "App-3.ips"));
+				Assert.Contains ("warning ML1026:", m.Run ("--download-crash-reports-to=all", "--delete-crash-report").Error);
+				Assert.True (File.Exists (Path.Combine (CrashReports (m), "App-3.ips")));
 			}
 		}
 

@@ -430,7 +430,7 @@ namespace Xamarin.Launcher {
 					Encoding = Encoding.UTF8
 				};
 				if (!string.IsNullOrEmpty (output_file)) {
-					stream = File.OpenWrite (output_file);
+					stream = File.Create (output_file);
 				} else {
 					stream = Console.OpenStandardOutput ();
 				}
