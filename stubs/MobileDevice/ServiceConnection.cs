@@ -2,8 +2,9 @@
 // behind them (macOS and devices only). A service connection is one end of a socket pair whose
 // other end the device's service serves on a thread of its own:
 //  com.apple.syslog_relay: the lines of the device's syslog file, then the end of the stream
-//  com.apple.mobile.installation_proxy: {Command = Browse} -> {Status = Complete; CurrentList =
-//   (the installed apps, with the pid of each one that runs)}, as length-prefixed XML plists
+//  com.apple.mobile.installation_proxy: {Command = Browse} -> {Status = BrowsingApplications;
+//   CurrentList = (an installed app, with its pid if it runs)} for each app, then {Status =
+//   Complete}, as length-prefixed XML plists
 //  com.apple.debugserver: debugserver's remote protocol (A, qLaunchSuccess, D, vAttach, k)
 // AFC (com.apple.afc: the device's Media folder, com.apple.crashreportcopymobile: its
 // CrashReports folder) works on the files of the device folder directly.
@@ -75,8 +76,10 @@ namespace Xamarin.Hosting {
 				}
 				break;
 			case "com.apple.mobile.installation_proxy":
-				while (ReadPList (stream) is NSDictionary request && request ["Command"]?.ToString () == "Browse")
-					WritePList (stream, Browse ());
+				while (ReadPList (stream) is NSDictionary request && request ["Command"]?.ToString () == "Browse") {
+					foreach (var reply in Browse ())
+						WritePList (stream, reply);
+				}
 				break;
 			case "com.apple.debugserver":
 				new DebugServer (Device, stream).Run ();
@@ -88,19 +91,21 @@ namespace Xamarin.Hosting {
 			}
 		}
 
-		NSDictionary Browse ()
+		IEnumerable<NSDictionary> Browse ()
 		{
-			var list = Device.Applications.Select (app => {
+			foreach (var app in Device.Applications) {
 				var entry = StandInDevice.AppInfo (app);
 				var pid = AppProcess.Find (AppProcess.Executable (app)).FirstOrDefault ();
 				if (pid > 0)
 					entry.Add ((NSString) "pid", new NSNumber (pid));
-				return (NSObject) entry;
-			});
+				var batch = new NSMutableDictionary ();
+				batch.Add ((NSString) "Status", (NSString) "BrowsingApplications");
+				batch.Add ((NSString) "CurrentList", NSArray.FromNSObjects (entry));
+				yield return batch;
+			}
 			var rv = new NSMutableDictionary ();
 			rv.Add ((NSString) "Status", (NSString) "Complete");
-			rv.Add ((NSString) "CurrentList", NSArray.FromNSObjects (list.ToArray ()));
-			return rv;
+			yield return rv;
 		}
 
 		static NSObject ReadPList (Stream stream)

@@ -59,12 +59,15 @@ namespace Xamarin.Launcher.Tests {
 		{
 			using (var m = Setup ()) {
 				Assert.Equal (0, m.Run ("--installdev=App.app").ExitCode);
+				m.MakeApp ("Two.app", "com.example.two", "echo two");
+				Assert.Equal (0, m.Run ("--installdev=Two.app").ExitCode);
 				var r = m.Run ("--isappinstalled=com.example.app");
 				Assert.Equal (0, r.ExitCode);
 				Assert.Contains ("The application 'com.example.app' is installed", r.Output);
 				r = m.Run ("--listapps");
 				Assert.Equal (0, r.ExitCode);
 				Assert.Contains ("<string>com.example.app</string>", r.Error);
+				Assert.Contains ("<string>com.example.two</string>", r.Error);
 				Assert.Contains ("/Applications/com.example.app/App.app/App</string>", r.Error);
 				r = m.Run ("--uninstalldevbundleid=com.example.app");
 				Assert.Equal (0, r.ExitCode);

@@ -14,20 +14,23 @@ namespace Xamarin.Hosting {
 			try {
 				Send (service, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>Command</key><string>Browse</string></dict></plist>");
 				var response = new XmlDocument ();
-				response.LoadXml (Receive (service));
 				var output = new MemoryStream ();
 				using (var writer = XmlWriter.Create (output, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding (false) })) {
 					writer.WriteStartElement ("plist");
 					writer.WriteAttributeString ("version", "1.0");
 					writer.WriteStartElement ("array");
-					foreach (XmlNode app in response.SelectNodes ("/plist/dict/key[.='CurrentList']/following-sibling::array[1]/dict")) {
-						writer.WriteStartElement ("dict");
-						Write (writer, "displayName", "string", Value (app, "CFBundleDisplayName") ?? Value (app, "CFBundleName") ?? Value (app, "CFBundleExecutable"));
-						Write (writer, "bundleIdentifier", "string", Value (app, "CFBundleIdentifier"));
-						Write (writer, "executablePath", "string", Path.Combine (Value (app, "Path"), Value (app, "CFBundleExecutable")));
-						Write (writer, "pid", "integer", Value (app, "pid"));
-						writer.WriteEndElement ();
-					}
+					// the apps come in batches (Status = BrowsingApplications) until the last reply
+					do {
+						response.LoadXml (Receive (service));
+						foreach (XmlNode app in response.SelectNodes ("/plist/dict/key[.='CurrentList']/following-sibling::array[1]/dict")) {
+							writer.WriteStartElement ("dict");
+							Write (writer, "displayName", "string", Value (app, "CFBundleDisplayName") ?? Value (app, "CFBundleName") ?? Value (app, "CFBundleExecutable"));
+							Write (writer, "bundleIdentifier", "string", Value (app, "CFBundleIdentifier"));
+							Write (writer, "executablePath", "string", Path.Combine (Value (app, "Path"), Value (app, "CFBundleExecutable")));
+							Write (writer, "pid", "integer", Value (app, "pid"));
+							writer.WriteEndElement ();
+						}
+					} while (Value (response.SelectSingleNode ("/plist/dict"), "Status") == "BrowsingApplications");
 					writer.WriteEndElement ();
 					writer.WriteEndElement ();
 				}

@@ -78,10 +78,10 @@ namespace Xamarin.Hosting {
 		{
 			var device = config.Device;
 			var bundle = config.AppBundle;
-			if (!config.DontInstall)
-				await InstallApplicationInSimulatorAsync (new SimulatorInstallConfig { AppBundle = bundle, Device = device, WatchDevice = config.WatchDevice });
 			if (!config.DontLaunch)
 				await LaunchSimulatorAsync (device);
+			if (!config.DontInstall)
+				await InstallApplicationInSimulatorAsync (new SimulatorInstallConfig { AppBundle = bundle, Device = device, WatchDevice = config.WatchDevice });
 			if (config.WatchDevice != null) {
 				await LaunchWatchApplicationAsync (device, config.WatchDevice, config);
 				return;
