@@ -194,19 +194,19 @@ namespace Xamarin.Hosting.Bindings {
 		}
 		
 		[Export ("messageWithSelector:objectArguments:", IsVariadic = true)]
-		public static DTXMessage MessageWithSelector (Selector selector, string path, NSDictionary arg1, IntPtr zero)
+		public static DTXMessage MessageWithSelector (Selector selector, string bundleIdentifier, NSDictionary options, IntPtr zero)
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
 			var nsobject_selector = selector.Handle;
-			if (path == null)
-				throw new ArgumentNullException ("path");
-			if (arg1 == null)
-				throw new ArgumentNullException ("arg1");
-			var nsobject_arg1 = arg1.Handle;
-			var arg_ptr_path = NSString.CreateNative (path);
-			var ret = Runtime.GetNSObject<DTXMessage> (CoreSimulator.Messaging.IntPtr_objc_msgSend_IntPtr_IntPtr_IntPtr_IntPtr (class_ptr, selMessageWithSelector_ObjectArguments_Handle, selector.Handle, arg_ptr_path, nsobject_arg1, zero));
-			NSString.ReleaseNative (arg_ptr_path);
+			if (bundleIdentifier == null)
+				throw new ArgumentNullException ("bundleIdentifier");
+			if (options == null)
+				throw new ArgumentNullException ("options");
+			var nsobject_options = options.Handle;
+			var arg_ptr_bundleIdentifier = NSString.CreateNative (bundleIdentifier);
+			var ret = Runtime.GetNSObject<DTXMessage> (CoreSimulator.Messaging.IntPtr_objc_msgSend_IntPtr_IntPtr_IntPtr_IntPtr (class_ptr, selMessageWithSelector_ObjectArguments_Handle, selector.Handle, arg_ptr_bundleIdentifier, nsobject_options, zero));
+			NSString.ReleaseNative (arg_ptr_bundleIdentifier);
 			return ret;
 		}
 		

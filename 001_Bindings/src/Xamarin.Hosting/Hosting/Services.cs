@@ -119,7 +119,7 @@ namespace Xamarin.Hosting {
 		{
 			Log (0, "Sending a background fetch request to the pid {0} on '{1}'", pid, device.Name);
 			using (var session = new DTiPhoneSimulatorSession ())
-				session.DoFetchEventForForPid (pid);
+				session.DoFetchEventForPid (pid);
 			return Task.CompletedTask;
 		}
 

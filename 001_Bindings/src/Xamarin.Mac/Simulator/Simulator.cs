@@ -94,7 +94,7 @@ namespace Xamarin.Hosting.Bindings {
 		}
 
 		[Export ("doFetchEventForPID:")]
-		public virtual void DoFetchEventForForPid (int pid)
+		public virtual void DoFetchEventForPid (int pid)
 		{
 			if (IsDirectBinding) {
 				Messaging.void_objc_msgSend_int (this.Handle, selDoFetchEventForPID_Handle, pid);

@@ -9,7 +9,7 @@ namespace Xamarin.Hosting.Bindings {
 	// @interface SimDevice : NSObject <DumpableObject>
 	[BaseType (typeof(NSObject))]
 	[DisableDefaultCtor]
-	partial interface SimDevice : Dumpable{
+	partial interface SimDevice : IDumpable{
 		// @property (readonly, copy, nonatomic) NSUUID * UDID;
 		[Export ("UDID")]
 		NSUuid UDID { get; set; }
@@ -48,7 +48,7 @@ namespace Xamarin.Hosting.Bindings {
 
 		// @property (readonly, copy, nonatomic) NSArray * launchDaemonsPaths;
 		[Export ("launchDaemonsPaths")]
-		string [] LaunchDeamonsPaths { get; }
+		string [] LaunchDaemonsPaths { get; }
 
 		// @property (readonly, copy, nonatomic) NSString * logPath;
 		[Export ("logPath")]

@@ -59,7 +59,7 @@ namespace Xamarin.Launcher {
 		static bool list_extra_data;
 		static bool exclude_wireless_devices;
 		static bool disable_memory_limits;
-		static bool fix_weak_ystem_library_references = true;
+		static bool fix_weak_system_library_references = true;
 
 		static ushort tcp_tunnel_device_port;
 		static ushort tcp_tunnel_mac_port;
@@ -342,7 +342,7 @@ namespace Xamarin.Launcher {
 				{ "attach-native-debugger", "Attach native debugger", v => attach_native_debugger = true, true},
 				{ "install-progress", "Shows the device install progress in percentage", v => install_progress = true },
 				{ "disable-memory-limits:", "Attempt to disable memory limits for launched apps. This is just an attempt, some or all usual limits may still be enforced.", v => disable_memory_limits = ParseBool (v, "disable-memory-limits"), true},
-				{ "fix-weak-system-library-references:", "Attempt to fix any problems with potentially troublesome weak system library references when launching in the simulator (default: true)	.", v => fix_weak_ystem_library_references = ParseBool (v, "fix-weak-system-library-referenes"), true},
+				{ "fix-weak-system-library-references:", "Attempt to fix any problems with potentially troublesome weak system library references when launching in the simulator (default: true)	.", v => fix_weak_system_library_references = ParseBool (v, "fix-weak-system-library-referenes"), true},
 				{ "tcp-tunnel:", "Create a TCP tunnel between the device and the mac given the ports DEVICE_PORT:MAC_PORT", v => {
 						var split = v.Split (':');
 						tcp_tunnel_device_port = ushort.Parse (split [0]);
@@ -639,7 +639,7 @@ namespace Xamarin.Launcher {
 			config.WaitForExit = wait_for_exit ?? true;
 			config.DontLaunch = dont_launch_sim;
 			config.WaitForNativeDebugger = action == Action.DebugSim;
-			config.FixWeakSystemLibraryReferences = fix_weak_ystem_library_references;
+			config.FixWeakSystemLibraryReferences = fix_weak_system_library_references;
 			CompleteLaunchConfig ((LaunchConfig) config);
 		}
 
@@ -698,7 +698,7 @@ namespace Xamarin.Launcher {
 					AppBundle = new PlistBasedAppBundle (app_path),
 					Device = isWatch ? container : device,
 					WatchDevice = isWatch ? device : null,
-					FixWeakSystemLibraryReferences = fix_weak_ystem_library_references,
+					FixWeakSystemLibraryReferences = fix_weak_system_library_references,
 				};
 				await SimController.InstallAsync (installConfig);
 				was_installed = true;

@@ -479,7 +479,7 @@ namespace Xamarin.Launcher {
 				activationState = null,
 				bluetoothAddress = null,
 				buildVersion = null,
-				cPUArchitecture = null,
+				cpuArchitecture = null,
 				companionIdentifier = dev.CompanionIdentifier,
 				developerStatus = null,
 				deviceClass = dev.DeviceClass,
@@ -494,8 +494,8 @@ namespace Xamarin.Launcher {
 				productType = null,
 				productVersion = null,
 				serialNumber = null,
-				uDID = dev.UUID,
-				wiFiAddress = null;
+				udid = dev.UUID,
+				wifiAddress = null;
 			var interfaceType = dev.InterfaceType;
 			var is_paired = dev.IsPaired;
 			var is_valid = dev.IsValid;
@@ -521,7 +521,7 @@ namespace Xamarin.Launcher {
 				bluetoothAddress = dev.BluetoothAddress;
 				buildVersion = dev.BuildVersion;
 				chipID = dev.ChipID;
-				cPUArchitecture = dev.CPUArchitecture;
+				cpuArchitecture = dev.CPUArchitecture;
 				developerStatus = dev.DeveloperStatus;
 				deviceClass = dev.DeviceClass;
 				deviceColor = dev.DeviceColor;
@@ -539,7 +539,7 @@ namespace Xamarin.Launcher {
 				totalDataCapacity = dev.TotalDataCapacity;
 				uniqueChipID = dev.UniqueChipID;
 				watchCompanionCapability = dev.WatchCompanionCapability;
-				wiFiAddress = dev.WiFiAddress;
+				wifiAddress = dev.WiFiAddress;
 				wirelessHosts = dev.WirelessHosts;
 				is_usable_for_debugging = dev.IsUsable;
 			}
@@ -554,7 +554,7 @@ namespace Xamarin.Launcher {
 					writer.WriteElementString ("BluetoothAddress", bluetoothAddress);
 					writer.WriteElementString ("BuildVersion", buildVersion);
 					writer.WriteElementString ("ChipID", chipID?.ToString ());
-					writer.WriteElementString ("CPUArchitecture", cPUArchitecture);
+					writer.WriteElementString ("CPUArchitecture", cpuArchitecture);
 					writer.WriteElementString ("DeveloperStatus", developerStatus);
 					writer.WriteElementString ("DeviceClass", deviceClass);
 					writer.WriteElementString ("DeviceColor", deviceColor);
@@ -576,10 +576,10 @@ namespace Xamarin.Launcher {
 					writer.WriteElementString ("ProductVersion", productVersion);
 					writer.WriteElementString ("SerialNumber", serialNumber);
 					writer.WriteElementString ("TotalDataCapacity", totalDataCapacity?.ToString ());
-					writer.WriteElementString ("UDID", uDID);
+					writer.WriteElementString ("UDID", udid);
 					writer.WriteElementString ("UniqueChipID", uniqueChipID?.ToString ());
 					writer.WriteElementString ("WatchCompanionCapability", watchCompanionCapability?.ToString ());
-					writer.WriteElementString ("WiFiAddress", wiFiAddress);
+					writer.WriteElementString ("WiFiAddress", wifiAddress);
 					if (wirelessHosts?.Length > 0) {
 						writer.WriteStartElement ("WirelessHosts");
 						foreach (var host in wirelessHosts)
@@ -594,9 +594,9 @@ namespace Xamarin.Launcher {
 					break;
 				default:
 					if (string.IsNullOrEmpty (companionIdentifier)) {
-						Console.WriteLine ("{0}: {1}", name, uDID ?? deviceIdentifier ?? "-");
+						Console.WriteLine ("{0}: {1}", name, udid ?? deviceIdentifier ?? "-");
 					} else {
-						Console.WriteLine ("{0}: {1} (companion: {2})", name, uDID ?? deviceIdentifier ?? "-", companionIdentifier);
+						Console.WriteLine ("{0}: {1} (companion: {2})", name, udid ?? deviceIdentifier ?? "-", companionIdentifier);
 					}
 					if (Driver.Verbosity > 0) {
 						Console.WriteLine ("\tActivationState: " + activationState);
@@ -606,7 +606,7 @@ namespace Xamarin.Launcher {
 						Console.WriteLine ("\tBuildVersion: " + buildVersion);
 						Console.WriteLine ("\tChipID: {0}", chipID);
 						Console.WriteLine ("\tCompanionIdentifier: " + companionIdentifier);
-						Console.WriteLine ("\tCPUArchitecture: " + cPUArchitecture);
+						Console.WriteLine ("\tCPUArchitecture: " + cpuArchitecture);
 						Console.WriteLine ("\tDeveloperStatus: " + developerStatus);
 						Console.WriteLine ("\tDeviceClass: " + deviceClass);
 						Console.WriteLine ("\tDeviceColor: " + deviceColor);
@@ -629,10 +629,10 @@ namespace Xamarin.Launcher {
 						Console.WriteLine ("\tProductVersion: " + productVersion);
 						Console.WriteLine ("\tSerialNumber: " + serialNumber);
 						Console.WriteLine ("\tTotalDataCapacity: {0}", totalDataCapacity);
-						Console.WriteLine ("\tUDID: " + uDID);
+						Console.WriteLine ("\tUDID: " + udid);
 						Console.WriteLine ("\tUniqueChipID: {0}", uniqueChipID);
 						Console.WriteLine ("\tWatchCompanionCapability: {0}", watchCompanionCapability);
-						Console.WriteLine ("\tWiFiAddress: " + wiFiAddress);
+						Console.WriteLine ("\tWiFiAddress: " + wifiAddress);
 						Console.WriteLine ("\tWirelessHosts: " + (wirelessHosts == null ? string.Empty : string.Join (", ", wirelessHosts)));
 					}
 

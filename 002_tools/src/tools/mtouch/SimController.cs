@@ -49,10 +49,10 @@ namespace Xamarin.Launcher {
 					Console.WriteLine ("        AvailableDevices ({0}):", defaultSet.AvailableDevices.Length);
 					foreach (var device in defaultSet.AvailableDevices)
 						device.Dump (new string (' ', 12));
-					var devicesByUUDID = defaultSet.DevicesByUDID;
-					Console.WriteLine ("        DevicesByUDID ({0}):", devicesByUUDID.Count);
-					foreach (var key in devicesByUUDID.Keys)
-						Console.WriteLine ("            {0} = {1}", key, devicesByUUDID [key]);
+					var devicesByUDID = defaultSet.DevicesByUDID;
+					Console.WriteLine ("        DevicesByUDID ({0}):", devicesByUDID.Count);
+					foreach (var key in devicesByUDID.Keys)
+						Console.WriteLine ("            {0} = {1}", key, devicesByUDID [key]);
 
 					var runtimes = Services.GetSupportedRuntimes ();
 					Console.WriteLine ("SimRuntime");
