@@ -165,7 +165,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			return Runtime.GetNSObject<DTXMessage> (CoreSimulator.Messaging.IntPtr_objc_msgSend_IntPtr_IntPtr (class_ptr, selMessageWithSelector_ObjectArguments_Handle, selector.Handle, zero));
 		}
 
@@ -184,7 +183,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			if (arg1 == null)
 				throw new ArgumentNullException ("arg1");
 			var arg_ptr_arg1 = NSString.CreateNative (arg1);
@@ -198,7 +196,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			if (bundleIdentifier == null)
 				throw new ArgumentNullException ("bundleIdentifier");
 			if (options == null)
@@ -215,7 +212,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			if (devicePath == null)
 				throw new ArgumentNullException ("devicePath");
 			if (bundleIdentifier == null)
@@ -243,7 +239,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			if (pid == null)
 				throw new ArgumentNullException ("pid");
 			var nsobject_pid = pid.Handle;
@@ -255,7 +250,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			return Runtime.GetNSObject<DTXMessage> (CoreSimulator.Messaging.IntPtr_objc_msgSend_IntPtr_IntPtr_IntPtr_IntPtr (class_ptr, selMessageWithSelector_ObjectArguments_Handle, selector.Handle, arg1, arg2, zero));
 		}
 		
@@ -264,7 +258,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			var ns_p1 = p1 == null ? IntPtr.Zero : p1.Handle;
 			var ns_p2 = p2 == null ? IntPtr.Zero : p2.Handle;
 			var ns_p3 = p3 == null ? IntPtr.Zero : p3.Handle;
@@ -279,7 +272,6 @@ namespace Xamarin.Hosting.Bindings {
 		{
 			if (selector == null)
 				throw new ArgumentNullException ("selector");
-			var nsobject_selector = selector.Handle;
 			var ns_p1 = p1 == null ? IntPtr.Zero : p1.Handle;
 			var ns_p3 = p3 == null ? IntPtr.Zero : p3.Handle;
 			var ns_p4 = p4 == null ? IntPtr.Zero : p4.Handle;

@@ -270,7 +270,7 @@ namespace Xamarin.Installation {
 			try {
 				await InstallApplicationWithoutSymbolsAsync (deviceName, app);
 			} catch (MobileDeviceException mde) {
-				switch ((uint) mde.Code) {
+				switch (mde.Code) {
 				case 0xE8008015:
 					throw ErrorHelper.CreateError (1018, mde, Xamarin.Localization.Mlaunch.MLResources.ML1018, deviceName);
 				case 0xE8008016:

@@ -16,10 +16,6 @@ namespace CoreFoundation {
 
 		public IntPtr Handle => str.Handle;
 
-		public static explicit operator string (CFString str) => str?.ToString ();
-
-		public override string ToString () => str.ToString ();
-
 		public void Dispose ()
 		{
 		}

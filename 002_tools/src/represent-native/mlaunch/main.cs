@@ -577,8 +577,7 @@ namespace Xamarin.Launcher {
 			if (!File.Exists (name)) {
 				throw ErrorHelper.CreateError (24, MLResources.ML0024, name);
 			}
-			var plist = NSDictionary.FromFile (name);
-			return plist;
+			return NSDictionary.FromFile (name);
 		}
 
 		internal static bool TryParseBool (string value, out bool result)

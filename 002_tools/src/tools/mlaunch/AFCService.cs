@@ -82,7 +82,7 @@ namespace Xamarin.Installation {
 
 		public CrashReportService (RealDevice device)
 		{
-			srv = device.SecureStartService ((string) new CoreFoundation.CFString ("com.apple.crashreportcopymobile"));
+			srv = device.SecureStartService ("com.apple.crashreportcopymobile");
 			conn = IntPtr.Zero;
 		}
 
@@ -136,7 +136,7 @@ namespace Xamarin.Installation {
 			var buffer = new byte [2048];
 
 			while (true) {
-				nint count = (nint) buffer.Length;
+				nint count = buffer.Length;
 				rv = MobileDevice.AFCFileRefRead (conn, fd, buffer, ref count);
 				if (rv != 0)
 					throw ErrorHelper.CreateError (1405, MLResources.ML1405, filename, rv);
