@@ -1,4 +1,4 @@
-// Generated from the API definition in ext/CoreSimulator/SimDevice.cs (the members mlaunch uses).
+// Generated from the API definition in ApiDefinitions/SimDevice.cs (the members mlaunch uses).
 using System;
 using System.ComponentModel;
 using ObjCRuntime;

@@ -1,4 +1,4 @@
-// Generated from the API definition in Bindings/SimDevicePair.cs (the members mlaunch uses).
+// Generated from the API definition in ApiDefinitions/SimDevicePair.cs (the members mlaunch uses).
 using System;
 using System.ComponentModel;
 using ObjCRuntime;
@@ -6,7 +6,7 @@ using Foundation;
 using CoreSimulator;
 
 namespace Xamarin.Hosting.Bindings {
-	// @interface SimDevicePair : NSObject (API definition in Bindings/SimDevicePair.cs)
+	// @interface SimDevicePair : NSObject (API definition in ApiDefinitions/SimDevicePair.cs)
 	[Register ("SimDevicePair", true)]
 	public class SimDevicePair : NSObject {
 		static readonly IntPtr class_ptr = Class.GetHandle ("SimDevicePair");

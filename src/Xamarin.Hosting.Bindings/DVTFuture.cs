@@ -1,5 +1,5 @@
-// Generated bindings of classes that mlaunch only names as types (API definitions in Bindings/DVTFuture.cs,
-// Hosting/Generated/DTiPhoneSimulatorSessionConfig.2.cs and DVTiPhoneSimulatorRemoteClient's session delegate).
+// Generated bindings of classes that mlaunch only names as types (API definitions in ApiDefinitions/DVTFuture.cs,
+// ApiDefinitions/DTiPhoneSimulatorSessionConfig.cs and DVTiPhoneSimulatorRemoteClient's session delegate).
 using System;
 using System.ComponentModel;
 using ObjCRuntime;
