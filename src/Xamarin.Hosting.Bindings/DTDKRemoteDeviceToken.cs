@@ -407,4 +407,7 @@ namespace Xamarin.Hosting.Bindings {
 			}
 		}
 	}
+
+	// Called by DTDKRemoteDeviceToken when it has fetched the applications of the device.
+	public delegate void ApplicationsFetchedCallback ();
 }

@@ -240,4 +240,13 @@ namespace Xamarin.Hosting.Bindings {
 			return rv;
 		}
 	}
+
+	// CoreSimulator's SimDeviceState.
+	public enum DeviceState : ulong {
+		Creating,
+		Shutdown,
+		Booting,
+		Booted,
+		ShuttingDown,
+	}
 }

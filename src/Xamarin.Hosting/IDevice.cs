@@ -29,27 +29,3 @@ namespace Xamarin.Hosting {
 
 	public delegate void ProgressCallback (nint dict, nint context);
 }
-
-namespace Xamarin.Hosting.Bindings {
-	// CoreSimulator's SimDeviceState.
-	public enum DeviceState : ulong {
-		Creating,
-		Shutdown,
-		Booting,
-		Booted,
-		ShuttingDown,
-	}
-
-	// Called by DTDKRemoteDeviceToken when it has fetched the applications of the device.
-	public delegate void ApplicationsFetchedCallback ();
-}
-
-namespace Xamarin.Bundler {
-	[System.Flags]
-	public enum InstallTarget {
-		None = 0,
-		iOSDevice = 1,
-		WatchOSDevice = 2,
-		All = iOSDevice | WatchOSDevice,
-	}
-}
