@@ -7,7 +7,7 @@ using Xamarin.Hosting;
 namespace Xamarin.Debugging {
 	// Talks to debugserver on a device (the com.apple.debugserver service) in its remote protocol:
 	// packets are $<data>#<checksum>, each one acknowledged with '+'.
-	public class DebugService {
+	public class DebugService : IDisposable {
 		readonly IntPtr service;
 
 		public DebugService (RealDevice device)
@@ -35,6 +35,11 @@ namespace Xamarin.Debugging {
 		{
 			Request ($"vAttach;{pid:x}");
 			Request ("k");
+		}
+
+		public void Dispose ()
+		{
+			MobileDevice.AMDServiceConnectionInvalidate (service);
 		}
 
 		void Expect (string packet, string expected)

@@ -55,7 +55,7 @@ namespace Xamarin.Hosting {
 
 		public void OnExited (Exception error)
 		{
-			if (exited.TrySetResult (true))
+			if (error == null ? exited.TrySetResult (true) : exited.TrySetException (error))
 				Exited?.Invoke (this, EventArgs.Empty);
 		}
 	}

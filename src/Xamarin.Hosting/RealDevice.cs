@@ -98,8 +98,13 @@ namespace Xamarin.Hosting {
 		public void StartSession ()
 		{
 			Check (MobileDevice.AMDeviceConnect (AMDevice), "AMDeviceConnect");
-			Check (MobileDevice.AMDeviceValidatePairing (AMDevice), "AMDeviceValidatePairing");
-			Check (MobileDevice.AMDeviceStartSession (AMDevice), "AMDeviceStartSession");
+			try {
+				Check (MobileDevice.AMDeviceValidatePairing (AMDevice), "AMDeviceValidatePairing");
+				Check (MobileDevice.AMDeviceStartSession (AMDevice), "AMDeviceStartSession");
+			} catch {
+				MobileDevice.AMDeviceDisconnect (AMDevice);
+				throw;
+			}
 		}
 
 		public void StopSession ()
@@ -227,8 +232,10 @@ namespace Xamarin.Hosting {
 						continue;
 					}
 					var device = new Socket (new SafeSocketHandle ((IntPtr) socket, true));
-					_ = Pump (client, device);
-					_ = Pump (device, client);
+					_ = Task.WhenAll (Pump (client, device), Pump (device, client)).ContinueWith (t => {
+						client.Dispose ();
+						device.Dispose ();
+					});
 				}
 			});
 		}

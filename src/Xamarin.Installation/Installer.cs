@@ -358,8 +358,8 @@ namespace Xamarin.Installation {
 					}
 				}
 				if ((executablePath == appExe || Path.GetFileName (executablePath) == appExe) && !string.IsNullOrEmpty (pid)) {
-					var dbg = new DebugService (d);
-					dbg.Kill (int.Parse (pid));
+					using (var dbg = new DebugService (d))
+						dbg.Kill (int.Parse (pid));
 					Console.WriteLine ("Killed the process '{0}' with pid {1}.", displayName, pid);
 				}
 			}
@@ -368,9 +368,10 @@ namespace Xamarin.Installation {
 		async static Task LaunchApplicationAsync (RealDevice d, List<string> arguments)
 		{
 			await d.MountDeveloperDiskImageAsync ();
-			var dbg = new DebugService (d);
-			dbg.StartSession (arguments.ToArray ());
-			dbg.Detach ();
+			using (var dbg = new DebugService (d)) {
+				dbg.StartSession (arguments.ToArray ());
+				dbg.Detach ();
+			}
 		}
 
 		public static async Task LaunchApplicationAsync (string deviceName, string appId, List<string> arguments)

@@ -1,5 +1,8 @@
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -21,6 +24,8 @@ namespace Xamarin.Launcher.Tests {
 			File.WriteAllText (Path.Combine (device, "CrashReports", "Retired", "Old.ips"), "old");
 			return m;
 		}
+
+		static int Sockets (Process p) => new DirectoryInfo ($"/proc/{p.Id}/fd").GetFileSystemInfos ().Count (v => v.LinkTarget?.StartsWith ("socket:") == true);
 
 		static string CrashReports (Mlaunch m) => m.Path2 ("Library", "MobileDevice", "Devices", "PHONE1", "CrashReports");
 
@@ -93,6 +98,9 @@ namespace Xamarin.Launcher.Tests {
 				free.Stop ();
 				using (var tunnel = m.Start (null, $"--tcp-tunnel={((IPEndPoint) echo.LocalEndpoint).Port}:{hostPort}")) {
 					try {
+						for (int i = 0; i < 100 && !IPGlobalProperties.GetIPGlobalProperties ().GetActiveTcpListeners ().Any (v => v.Port == hostPort); i++)
+							Thread.Sleep (100);
+						var sockets = Sockets (tunnel);
 						TcpClient client = null;
 						for (int i = 0; client == null && i < 100; i++) {
 							try {
@@ -109,6 +117,10 @@ namespace Xamarin.Launcher.Tests {
 								read += stream.Read (buffer, read, 4 - read);
 							Assert.Equal ("ping", Encoding.ASCII.GetString (buffer));
 						}
+						// once both ends are done, the tunnel closes both sockets of the connection, without waiting for a GC
+						for (int i = 0; i < 5 && Sockets (tunnel) > sockets; i++)
+							Thread.Sleep (100);
+						Assert.Equal (sockets, Sockets (tunnel));
 					} finally {
 						tunnel.Kill ();
 						echo.Stop ();

@@ -12,7 +12,7 @@ namespace Xamarin.Hosting.Bindings {
 	partial interface SimDevice : IDumpable{
 		// @property (readonly, copy, nonatomic) NSUUID * UDID;
 		[Export ("UDID")]
-		NSUuid UDID { get; set; }
+		NSUuid UDID { get; }
 
 		// @property (readonly, nonatomic) BOOL available;
 		[Export ("available")]
