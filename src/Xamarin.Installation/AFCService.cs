@@ -202,6 +202,7 @@ namespace Xamarin.Installation {
 			if (conn == IntPtr.Zero)
 				return;
 			var r = MobileDevice.AFCConnectionClose (conn);
+			conn = IntPtr.Zero;
 			if (r != 0)
 				throw ErrorHelper.CreateError (1401, MLResources.ML1401, r);
 		}

@@ -75,10 +75,13 @@ namespace Xamarin.Installation {
 		{
 			var dev = await DeviceDiscovery.FindDeviceAsync (deviceName, false, false);
 			dev.StartSession ();
-			await action (dev);
 			try {
-				dev.StopSession ();
-			} catch {}
+				await action (dev);
+			} finally {
+				try {
+					dev.StopSession ();
+				} catch {}
+			}
 		}
 
 		static void UploadApplication (RealDevice d, string app_path)
@@ -131,9 +134,11 @@ namespace Xamarin.Installation {
 
 
 			Console.WriteLine ("Uploading application");
-			service.UploadDirectory ("PublicStaging", app_path);
-
-			service.Close ();
+			try {
+				service.UploadDirectory ("PublicStaging", app_path);
+			} finally {
+				service.Close ();
+			}
 			Console.WriteLine ("Finalizing file service...");
 		}
 
@@ -416,8 +421,8 @@ namespace Xamarin.Installation {
 		{
 			await ExecuteWithSessionAsync (deviceName, (d) => {
 				try {
-					var sr = new StreamReader (AppListService.GetApplicationList (d));
-					Console.Error.WriteLine (sr.ReadToEnd ());
+					using (var sr = new StreamReader (AppListService.GetApplicationList (d)))
+						Console.Error.WriteLine (sr.ReadToEnd ());
 				} catch (Exception e) {
 					ErrorHelper.Error (1012, e, Xamarin.Localization.Mlaunch.MLResources.ML1012, deviceName, e.Message);
 				}
